@@ -112,7 +112,7 @@ namespace FieldUpgrade
                 Connection.lib = new CdrvLibNet();
             bool status = CheckPorts(ref messages);
             if (status == false)
-                MessageBox.Show(messages, Constants.L.Tx.GetString("ConnectionStatus"));
+                MessageBox.Show(messages, Constants.Localizer.Strings.GetString("ConnectionStatus"));
             else
                 Versions.TesterVersion = Connection.tester.version;
             return status;
@@ -130,13 +130,13 @@ namespace FieldUpgrade
             string header;
             if (Connection.connected)
             {
-                header = (Type == LantekType.LantekI) ? Constants.L.Tx.GetString("LANTEK") : Constants.L.Tx.GetString("LANTEKII");
-                string message = Constants.L.Tx.GetString("Upgrade") + ' ' +
-                                 Constants.L.Tx.GetString("From") + ' ' +
+                header = (Type == LantekType.LantekI) ? Constants.Localizer.Strings.GetString("LANTEK") : Constants.Localizer.Strings.GetString("LANTEKII");
+                string message = Constants.Localizer.Strings.GetString("Upgrade") + ' ' +
+                                 Constants.Localizer.Strings.GetString("From") + ' ' +
                                  Versions.TesterVersion + ' ' + 
-                                 Constants.L.Tx.GetString("To") + ' ' + 
+                                 Constants.Localizer.Strings.GetString("To") + ' ' + 
                                  Versions.UpgradeVersion + '?';
-                DialogResult status = MessageBox.Show(message, Constants.L.Tx.GetString("Upgrade") + ' ' + header, MessageBoxButtons.YesNo);
+                DialogResult status = MessageBox.Show(message, Constants.Localizer.Strings.GetString("Upgrade") + ' ' + header, MessageBoxButtons.YesNo);
                 if (status == DialogResult.No)
                 {
                     closePort();
@@ -164,7 +164,7 @@ namespace FieldUpgrade
                 }
                 if (Connection.baudrate != 115200)
                 {
-                    MessageBox.Show(Constants.L.Tx.GetString("Failedtoconnect"));
+                    MessageBox.Show(Constants.Localizer.Strings.GetString("Failedtoconnect"));
                     return false;
                 }
             }
@@ -176,10 +176,10 @@ namespace FieldUpgrade
                 {
                     if (0 == (int)Connection.tester.handset && Connection.tester.tests > 0)
                     {
-                        DialogResult status = MessageBox.Show(Constants.L.Tx.GetString("SerialCancelUpgrade"), Constants.L.Tx.GetString("CancelUpgradeTitle"), MessageBoxButtons.YesNo);
+                        DialogResult status = MessageBox.Show(Constants.Localizer.Strings.GetString("SerialCancelUpgrade"), Constants.Localizer.Strings.GetString("CancelUpgradeTitle"), MessageBoxButtons.YesNo);
                         if (status == DialogResult.Yes)
                             return false;
-                        System.Windows.Forms.DialogResult reply = MessageBox.Show(Constants.L.Tx.GetString("CancelUpgrade"), Constants.L.Tx.GetString("CancelUpgradeTitle"), MessageBoxButtons.YesNo);
+                        System.Windows.Forms.DialogResult reply = MessageBox.Show(Constants.Localizer.Strings.GetString("CancelUpgrade"), Constants.Localizer.Strings.GetString("CancelUpgradeTitle"), MessageBoxButtons.YesNo);
                         if ((DialogResult.Yes == reply))
                             return false;
                     }
@@ -189,7 +189,7 @@ namespace FieldUpgrade
                 }
                 else
                 {
-                    MessageBox.Show(Constants.L.Tx.GetString("ConnectACPower"), Constants.L.Tx.GetString("SerialUpgradeFailed"));
+                    MessageBox.Show(Constants.Localizer.Strings.GetString("ConnectACPower"), Constants.Localizer.Strings.GetString("SerialUpgradeFailed"));
                     closePort();
                     return false;
                 }
@@ -253,7 +253,7 @@ namespace FieldUpgrade
                 {
                     if (Versions.UpgradeIsVersion_3())
                     {
-                        MessageBox.Show(Constants.L.Tx.GetString("NeedToUpgrade30First"), Constants.L.Tx.GetString("TwoUpgradesRequired"));
+                        MessageBox.Show(Constants.Localizer.Strings.GetString("NeedToUpgrade30First"), Constants.Localizer.Strings.GetString("TwoUpgradesRequired"));
                         // In this branch a version 3 image needs an interim upgrade first, so the
                         // version 3 subfolder is used instead of the normal upgrade folder.
                         upgradeDirectory = Connection.Pathnames.UpgradeDirectory + Connection.Pathnames.DirectoryVersion3;
@@ -353,17 +353,17 @@ namespace FieldUpgrade
                             // connection even though the port stays open.
                             if (serial.tester.modelcode < 1 || serial.tester.modelcode > 4)
                             {
-                                messages = messages + Constants.L.Tx.GetString("Modelnotrecognized") + '\n' + Constants.L.Tx.GetString("UpgradeCancelled");
+                                messages = messages + Constants.Localizer.Strings.GetString("Modelnotrecognized") + '\n' + Constants.Localizer.Strings.GetString("UpgradeCancelled");
                                 serial.connected = false;
                             }
                             if (all.Contains("Ideal"))
                             {
-                                messages = messages + "LANTEK " + serial.tester.version + " " + Constants.L.Tx.GetString("ConnectedTo") + " " + serial.portname + " @ " + serial.baudrate + " baud\n";
+                                messages = messages + "LANTEK " + serial.tester.version + " " + Constants.Localizer.Strings.GetString("ConnectedTo") + " " + serial.portname + " @ " + serial.baudrate + " baud\n";
                             }
                             else
                             {
                                 serial.connected = false;
-                                messages = messages + "LANTEK " + Constants.L.Tx.GetString("ConnectedTo") + " " + serial.portname + " @ " + serial.baudrate + " baud\n" + Constants.L.Tx.GetString("Identificationfailed") + '\n';
+                                messages = messages + "LANTEK " + Constants.Localizer.Strings.GetString("ConnectedTo") + " " + serial.portname + " @ " + serial.baudrate + " baud\n" + Constants.Localizer.Strings.GetString("Identificationfailed") + '\n';
                             }
                         }
                         else
@@ -396,19 +396,19 @@ namespace FieldUpgrade
                                     subBuffer = "Tests";
                             } while (reply.Length > 0 || !all.Contains(subBuffer));
                             Util.ParseIdentify(ref serial, all);
-                            messages = messages + "LANTEK II " + Constants.L.Tx.GetString("ConnectedTo") + " " + serial.portname + "\n";
+                            messages = messages + "LANTEK II " + Constants.Localizer.Strings.GetString("ConnectedTo") + " " + serial.portname + "\n";
                         }
                     }
                     else
                     {
-                        messages = messages + "LANTEK " + Constants.L.Tx.GetString("NotRespondingOn") + " " + serial.portname + '\n';
+                        messages = messages + "LANTEK " + Constants.Localizer.Strings.GetString("NotRespondingOn") + " " + serial.portname + '\n';
                         serial.portname = string.Empty;
                         serial.lib.CloseComPort();
                         closePort();
                     }
                     break;
                 default:
-                    messages = messages + Constants.L.Tx.GetString("SerialPortError") + comm.ToString() + '\n';
+                    messages = messages + Constants.Localizer.Strings.GetString("SerialPortError") + comm.ToString() + '\n';
                     closePort();
                     break;
             }
@@ -473,7 +473,7 @@ namespace FieldUpgrade
             if (false == Connection.connected)
             {
                 if (string.Empty == messages)
-                    messages = Constants.L.Tx.GetString("NoConnection");
+                    messages = Constants.Localizer.Strings.GetString("NoConnection");
                 Connection.portname = string.Empty;
             }
             checking_ports = false;
@@ -541,7 +541,7 @@ namespace FieldUpgrade
 
                     if (status != CdrvLibNet.CommStatus.NoError)
                     {
-                        message = message + Constants.L.Tx.GetString("ErrorSending1stFile");
+                        message = message + Constants.Localizer.Strings.GetString("ErrorSending1stFile");
                         Connection.error = TransferState.ErrorSending1stFile;
                         backgroundSerial.ReportProgress(TransferState.SerialError);
                         return;
@@ -549,7 +549,7 @@ namespace FieldUpgrade
                 }
                 else
                 {
-                    message = message + Constants.L.Tx.GetString("DidNotGetTrueResponse");
+                    message = message + Constants.Localizer.Strings.GetString("DidNotGetTrueResponse");
                     Connection.error = TransferState.DidNotGetTrueResponse;
                     backgroundSerial.ReportProgress(TransferState.SerialError);
                     return;
@@ -648,7 +648,7 @@ namespace FieldUpgrade
             FileInfo os = new FileInfo(upgradeFolder + "sharkos.img");
             if (!app.Exists || !os.Exists)
             {
-                MessageBox.Show(Constants.L.Tx.GetString("CantFind") + Constants.L.Tx.GetString("UpgradeFiles") + Constants.L.Tx.GetString("InUpgradeDirectory"));
+                MessageBox.Show(Constants.Localizer.Strings.GetString("CantFind") + Constants.Localizer.Strings.GetString("UpgradeFiles") + Constants.Localizer.Strings.GetString("InUpgradeDirectory"));
                 return;
             }
             if (app.IsReadOnly)
@@ -669,7 +669,7 @@ namespace FieldUpgrade
                 status = SerialSendFileInSections(serial, app.FullName);
                 if (status != CdrvLibNet.CommStatus.NoError)
                 {
-                    message = message + Constants.L.Tx.GetString("ErrorSending1stFile");
+                    message = message + Constants.Localizer.Strings.GetString("ErrorSending1stFile");
                     Connection.error = TransferState.ErrorSending1stFile;
                     backgroundSerial.ReportProgress(TransferState.SerialError);
                     return;
@@ -687,7 +687,7 @@ namespace FieldUpgrade
 
                     if (status != CdrvLibNet.CommStatus.NoError)
                     {
-                        message = message + Constants.L.Tx.GetString("ErrorSending1stFile");
+                        message = message + Constants.Localizer.Strings.GetString("ErrorSending1stFile");
                         Connection.error = TransferState.ErrorSending1stFile;
                         backgroundSerial.ReportProgress(TransferState.SerialError);
                         return;
@@ -695,7 +695,7 @@ namespace FieldUpgrade
                 }
                 else
                 {
-                    message = message + Constants.L.Tx.GetString("DidNotGetTrueResponse");
+                    message = message + Constants.Localizer.Strings.GetString("DidNotGetTrueResponse");
                     Connection.error = TransferState.DidNotGetTrueResponse;
                     backgroundSerial.ReportProgress(TransferState.SerialError);
                     return;
@@ -719,7 +719,7 @@ namespace FieldUpgrade
                 }
                 if (Constant.SecondsWaitingForReboot == attempts)
                 {
-                    message = message + Constants.L.Tx.GetString("DidNotGetUploadResponse");
+                    message = message + Constants.Localizer.Strings.GetString("DidNotGetUploadResponse");
                     Connection.error = TransferState.DidNotGetUploadResponse;
                     backgroundSerial.ReportProgress(TransferState.SerialError);
                     return;
@@ -728,7 +728,7 @@ namespace FieldUpgrade
                 status = SerialSendFile(serial, upgradeFolder + "app.img");
                 if (status != CdrvLibNet.CommStatus.NoError)
                 {
-                    message = message + Constants.L.Tx.GetString("ErrorSending2ndFile");
+                    message = message + Constants.Localizer.Strings.GetString("ErrorSending2ndFile");
                     Connection.error = TransferState.ErrorSending2ndFile;
                     backgroundSerial.ReportProgress(TransferState.SerialError);
                     return;

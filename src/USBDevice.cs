@@ -59,13 +59,13 @@ namespace FieldUpgrade
 			LT.Disk.Find();
 			if (LT.Disk.Found)
 			{
-				messages += Constants.L.Tx.GetString("DriveFoundAt") + LT.Disk.Drive +  LT.Disk.Volume + '\n';
+				messages += Constants.Localizer.Strings.GetString("DriveFoundAt") + LT.Disk.Drive +  LT.Disk.Volume + '\n';
 				FileInfo info = new FileInfo(LT.Disk.Drive + "version.txt");
 				// A found drive without version.txt is treated as not connected.
 				if ( ! info.Exists )
 				{
-					messages = Constants.L.Tx.GetString("PressShiftAndEscape");
-					System.Windows.Forms.MessageBox.Show(messages,Constants.L.Tx.GetString("ConnectionStatus"));
+					messages = Constants.Localizer.Strings.GetString("PressShiftAndEscape");
+					System.Windows.Forms.MessageBox.Show(messages,Constants.Localizer.Strings.GetString("ConnectionStatus"));
 					LT.connected = false;
 					return false;
 				}
@@ -74,8 +74,8 @@ namespace FieldUpgrade
 					LT.versions.TesterVersion = LT.versions.ReadVersionFile(LT.Disk.Drive + "version.txt");
 					return true;
 			}
-			messages = Constants.L.Tx.GetString("PressShiftAndEscape");
-			System.Windows.Forms.MessageBox.Show(messages,Constants.L.Tx.GetString("ConnectionStatus"));
+			messages = Constants.Localizer.Strings.GetString("PressShiftAndEscape");
+			System.Windows.Forms.MessageBox.Show(messages,Constants.Localizer.Strings.GetString("ConnectionStatus"));
 			return false;
         }
 
@@ -103,36 +103,36 @@ namespace FieldUpgrade
 				FileInfo info = new FileInfo(LT.Disk.Drive + "version.txt");
 				if ( ! info.Exists )
 				{
-					messages = Constants.L.Tx.GetString("PressShiftAndEscape");
-					System.Windows.Forms.MessageBox.Show(messages,Constants.L.Tx.GetString("ConnectionStatus"));
+					messages = Constants.Localizer.Strings.GetString("PressShiftAndEscape");
+					System.Windows.Forms.MessageBox.Show(messages,Constants.Localizer.Strings.GetString("ConnectionStatus"));
 					return false;
 				}
                 // The version is read again here because the drive may have changed since Connect.
                 LT.versions.TesterVersion = LT.versions.ReadVersionFile(LT.Disk.Drive + "version.txt");
                 // The Type property selects the dialog title only. The images copied are the same
                 // for both types.
-                String TypeDesc = (Type == LantekType.LantekI ) ? Constants.L.Tx.GetString("LANTEK") : Constants.L.Tx.GetString("LANTEKII");
-                message = Constants.L.Tx.GetString("Upgrade") + ' ' + Constants.L.Tx.GetString("From")
-					+ ' ' + LT.versions.TesterVersion + ' ' + Constants.L.Tx.GetString("To")
+                String TypeDesc = (Type == LantekType.LantekI ) ? Constants.Localizer.Strings.GetString("LANTEK") : Constants.Localizer.Strings.GetString("LANTEKII");
+                message = Constants.Localizer.Strings.GetString("Upgrade") + ' ' + Constants.Localizer.Strings.GetString("From")
+					+ ' ' + LT.versions.TesterVersion + ' ' + Constants.Localizer.Strings.GetString("To")
 					+ ' ' + LT.versions.UpgradeVersion + '?';
-				DialogResult result = System.Windows.Forms.MessageBox.Show(message,Constants.L.Tx.GetString("Upgrade") + ' ' + TypeDesc, MessageBoxButtons.YesNo);
+				DialogResult result = System.Windows.Forms.MessageBox.Show(message,Constants.Localizer.Strings.GetString("Upgrade") + ' ' + TypeDesc, MessageBoxButtons.YesNo);
 				if ( result == DialogResult.No)
 				{
 					return false;
 				}
 				// There are three prompts. The upgrade starts only after "Yes" to the first one
 				// and "No" to both cancel prompts.
-				result = System.Windows.Forms.MessageBox.Show(Constants.L.Tx.GetString("USBCancelUpgrade"), Constants.L.Tx.GetString("CancelUpgradeTitle"), MessageBoxButtons.YesNo);
+				result = System.Windows.Forms.MessageBox.Show(Constants.Localizer.Strings.GetString("USBCancelUpgrade"), Constants.Localizer.Strings.GetString("CancelUpgradeTitle"), MessageBoxButtons.YesNo);
 				if( result == DialogResult.Yes)
 				{
 					return false;
 				}
-				result = System.Windows.Forms.MessageBox.Show(Constants.L.Tx.GetString("CancelUpgrade"), Constants.L.Tx.GetString("CancelUpgradeTitle"), MessageBoxButtons.YesNo);
+				result = System.Windows.Forms.MessageBox.Show(Constants.Localizer.Strings.GetString("CancelUpgrade"), Constants.Localizer.Strings.GetString("CancelUpgradeTitle"), MessageBoxButtons.YesNo);
 				if( result == DialogResult.Yes)
 				{
 					return false;
 				}
-				messages = Constants.L.Tx.GetString("DriveFoundAt")
+				messages = Constants.Localizer.Strings.GetString("DriveFoundAt")
 					+ LT.Disk.Drive +  LT.Disk.Volume + '\n';
 				// The copy runs on the background worker. Transfer returns true once it has
 				// started, not once it has finished.
@@ -140,7 +140,7 @@ namespace FieldUpgrade
 				
 				return true;
 			}
-			messages = Constants.L.Tx.GetString("PressShiftAndEscape");
+			messages = Constants.Localizer.Strings.GetString("PressShiftAndEscape");
 			return false;
         }
 
@@ -242,9 +242,9 @@ namespace FieldUpgrade
 			// Both images must be present; otherwise nothing is copied and progress stays at 0.
 			if (! upgrade.Exists || ! shark.Exists)
 			{
-				System.Windows.Forms.MessageBox.Show(Constants.L.Tx.GetString("CantFind")
-					+ Constants.L.Tx.GetString("UpgradeFiles")
-					+ Constants.L.Tx.GetString("InUpgradeDirectory"));
+				System.Windows.Forms.MessageBox.Show(Constants.Localizer.Strings.GetString("CantFind")
+					+ Constants.Localizer.Strings.GetString("UpgradeFiles")
+					+ Constants.Localizer.Strings.GetString("InUpgradeDirectory"));
 				return;
 			}
 			// Clears the read-only flag on the source images before they are copied.
@@ -289,7 +289,7 @@ namespace FieldUpgrade
             }
             catch
             {
-                message = Constants.L.Tx.GetString("FatalFileIOError");
+                message = Constants.Localizer.Strings.GetString("FatalFileIOError");
                 LT.error = 66;
                 // On failure progress stops at 89. That is below the 90 reached after a successful
                 // copy, and Error is set to 66.

@@ -33,7 +33,7 @@ namespace FieldUpgrade
         /// <param name="serial"></param>
         /// <param name="type"></param>
         /// <returns></returns>
-        public Boolean BatteryLevelOK(SerialDevice.SerialConnection serial, Lantek.LantekType type)
+        public Boolean BatteryLevelOK(SerialDevice.SerialConnection serial, LantekType type)
         {
             // Both buffers are flushed first so stale replies are not parsed. LantekI passes when
             // battv exceeds 3000; every other type passes only when the AC value is "1".
@@ -44,7 +44,7 @@ namespace FieldUpgrade
 
             switch (type)
             {
-                case Lantek.LantekType.LantekI:
+                case LantekType.LantekI:
                     {
                         String resp = String.Empty;
                         retry = 0;
@@ -92,7 +92,7 @@ namespace FieldUpgrade
                             return false;
                         }
                     }
-                case Lantek.LantekType.LantekII:
+                case LantekType.LantekII:
                 default:
                     {
                         String resp;

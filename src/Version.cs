@@ -4,7 +4,6 @@ using System.IO;
 
 namespace FieldUpgrade
 {
-    using LantekType = Constants.Lantek.LantekType;
 
     /// <summary>
     /// Holds the tester type, the version reported by the tester and the version read from the
@@ -89,7 +88,7 @@ namespace FieldUpgrade
             {
                 string verstr = testerVersion.Substring(0, 5);
                 float ver = float.Parse(verstr);
-                if (ver.CompareTo(3.0000) >= 0)
+                if (ver.CompareTo(3.0000f) >= 0)
                 {
                     v3 = true;
                 }
@@ -100,7 +99,7 @@ namespace FieldUpgrade
             }
             else if (testerVersion.Length > 0)
             {
-                if (float.Parse(testerVersion).CompareTo(3.0000) >= 0)
+                if (float.Parse(testerVersion).CompareTo(3.0000f) >= 0)
                 {
                     v3 = true;
                 }
@@ -131,7 +130,7 @@ namespace FieldUpgrade
             {
                 string verstr = UpgradeVersion.Substring(0, 5);
                 float ver = float.Parse(verstr);
-                if (ver.CompareTo(3.0000) > 0)
+                if (ver.CompareTo(3.0000f) > 0)
                 {
                     v3 = true;
                 }
@@ -142,7 +141,7 @@ namespace FieldUpgrade
             }
             else
             {
-                if (float.Parse(upgradeVersion).CompareTo(3.0000) > 0)
+                if (float.Parse(upgradeVersion).CompareTo(3.0000f) > 0)
                 {
                     v3 = true;
                 }

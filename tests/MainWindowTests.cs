@@ -1,0 +1,72 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace FieldUpgrade.Tests
+{
+    public class MainWindowTests
+    {
+        static ToolStripMenuItem Item(FieldUpgradeForm form, string name)
+        {
+            return (ToolStripMenuItem)typeof(FieldUpgradeForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+        }
+
+        /// <summary>
+        /// Shows the main window as Program creates it, on an English system with no language saved.
+        /// </summary>
+        static FieldUpgradeForm Start()
+        {
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+            var storage = new ApplicationStorage();
+            storage.Remove("Language");
+            storage.Save();
+            var form = new FieldUpgradeForm();
+            form.Show();
+            return form;
+        }
+
+        [Fact]
+        public void StartsWithItsEnglishTexts()
+        {
+            using (var form = Start())
+            {
+                Assert.Equal("LANTEK Upgrade", form.Text);
+                Assert.Equal("LANTEK Upgrade\nFrom:   \nTo:       ", form.labelUpgrade.Text);
+            }
+        }
+
+        [Fact]
+        public void SaveAsCopiesTheNewestFirmwareWhereTheUserChose()
+        {
+            string folder = new Paths().UpgradeDirectory;
+            string older = Firmware.Write(folder, "LT2_3.0.0.IDL", "3.0.0", 2);
+            string newest = Firmware.Write(folder, "LT2_3.1.0.IDL", "3.1.0", 0);
+            string target = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".IDL");
+            try
+            {
+                using (var form = Start())
+                {
+                    Dialogs.Answer(dialog =>
+                    {
+                        Dialogs.Controls(dialog).OfType<ComboBox>().First(box => box.Text == "LT2_3.1.0.IDL").Text = target;
+                        Dialogs.Click("Save")(dialog);
+                    });
+                    Item(form, "saveAsToolStripMenuItem").PerformClick();
+                }
+                Assert.Null(Dialogs.Error);
+                Assert.Equal(File.ReadAllBytes(newest), File.ReadAllBytes(target));
+            }
+            finally
+            {
+                File.Delete(older);
+                File.Delete(newest);
+                File.Delete(target);
+            }
+        }
+    }
+}
