@@ -41,6 +41,30 @@ namespace FieldUpgrade.Tests
         }
 
         [Fact]
+        public void ChosenLanguageSwitchesTheWindowAndComesBackAtTheNextStart()
+        {
+            var form = Start();
+            Item(form, "deutschToolStripMenuItem").PerformClick();
+            Assert.Equal("LANTEK-Aktualisierung", form.Text);
+            Assert.StartsWith("LANTEK-Aktualisierung\nVon:", form.labelUpgrade.Text);
+            Assert.True(Item(form, "deutschToolStripMenuItem").Checked);
+            Assert.False(Item(form, "englishToolStripMenuItem1").Checked);
+            form.Close();
+
+            using (var next = new FieldUpgradeForm())
+            {
+                next.Show();
+                Assert.Equal("LANTEK-Aktualisierung", next.Text);
+                Assert.True(Item(next, "deutschToolStripMenuItem").Checked);
+
+                Item(next, "japaneseToolStripMenuItem1").PerformClick();
+                Assert.Equal("LANTEK アップグレード", next.Text);
+                Assert.True(Item(next, "japaneseToolStripMenuItem1").Checked);
+                Assert.False(Item(next, "deutschToolStripMenuItem").Checked);
+            }
+        }
+
+        [Fact]
         public void SaveAsCopiesTheNewestFirmwareWhereTheUserChose()
         {
             string folder = new Paths().UpgradeDirectory;
