@@ -16,18 +16,22 @@ namespace FieldUpgrade.Tests
         /// </summary>
         public static Exception Error;
 
+        /// <summary>
+        /// An answer may itself open a window and answer it with a nested Answer.
+        /// </summary>
         public static void Answer(params Action<Form>[] answers)
         {
-            Error = null;
             var pending = new Queue<Action<Form>>(answers);
             var seen = new HashSet<Form>(Application.OpenForms.Cast<Form>());
             var timer = new Timer { Interval = 200 };
+            bool busy = false;
             timer.Tick += (sender, e) =>
             {
                 Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && !seen.Contains(f));
-                if (dialog == null)
+                if (dialog == null || busy)
                     return;
                 seen.Add(dialog);
+                busy = true;
                 try
                 {
                     pending.Dequeue()(dialog);
@@ -37,6 +41,7 @@ namespace FieldUpgrade.Tests
                     Error = ex;
                     dialog.Close();
                 }
+                busy = false;
                 if (pending.Count == 0)
                     timer.Dispose();
             };

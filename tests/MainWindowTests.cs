@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -41,6 +42,43 @@ namespace FieldUpgrade.Tests
         }
 
         [Fact]
+        public void UpgradeWantsEveryStepCheckedBeforeItLooksForATester()
+        {
+            Environment.SetEnvironmentVariable("FIELDUPGRADE_PORTS", null);
+            Dialogs.Error = null;
+            var captions = new List<string>();
+            using (var form = Start())
+            {
+                Dialogs.Answer(checklist =>
+                {
+                    captions.Add(checklist.Text);
+                    Dialogs.Answer(Dialogs.Click("OK", refusal => captions.Add(refusal.Text)));
+                    Dialogs.Click("OK")(checklist);
+                    Assert.True(checklist.Visible);
+                    Dialogs.Click("Check All")(checklist);
+                    Dialogs.Click("OK")(checklist);
+                }, Dialogs.Click("OK", noTester => captions.Add(noTester.Text)));
+                ((Button)typeof(FieldUpgradeForm).GetField("buttonUpgrade", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).PerformClick();
+            }
+            Assert.Null(Dialogs.Error);
+            Assert.Equal(new[] { "USB Upgrade Checklist", "USB Upgrade Checklist", "LANTEK Upgrade" }, captions);
+        }
+
+        [Fact]
+        public void AboutShowsTheToolAndItsVersion()
+        {
+            Dialogs.Error = null;
+            string shown = null;
+            using (var form = Start())
+            {
+                Dialogs.Answer(Dialogs.Click("OK", about => shown = string.Join("|", new[] { about.Text }.Concat(Dialogs.Controls(about).OfType<Label>().Select(label => label.Text)))));
+                Item(form, "aboutToolStripMenuItem1").PerformClick();
+            }
+            Assert.Null(Dialogs.Error);
+            Assert.Equal("About LANTEK Upgrade|LANTEK Field Upgrade Tool|Software version " + typeof(FieldUpgradeForm).Assembly.GetName().Version + "|All rights reserved.", shown);
+        }
+
+        [Fact]
         public void ChosenLanguageSwitchesTheWindowAndComesBackAtTheNextStart()
         {
             var form = Start();
@@ -73,6 +111,7 @@ namespace FieldUpgrade.Tests
             string target = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".IDL");
             try
             {
+                Dialogs.Error = null;
                 using (var form = Start())
                 {
                     Dialogs.Answer(dialog =>

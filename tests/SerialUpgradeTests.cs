@@ -23,6 +23,7 @@ namespace FieldUpgrade.Tests
 
         public SerialUpgradeTests()
         {
+            Dialogs.Error = null;
             Localizer.Strings = ResourceManager.CreateFileBasedResourceManager("en", here, null);
             older = Firmware.Write(paths.UpgradeDirectory, "LT2_3.0.9.IDL", "3.0.9", 3);
             newest = Firmware.Write(paths.UpgradeDirectory, "LT2_3.1.2.IDL", "3.1.2", 0);
