@@ -14,7 +14,7 @@ if [ "${1:-}" = "--serve" ]; then
             case "$line" in
                 exit) ;;
                 "login IdealLantekII") echo "successful login" ;;
-                info) echo "Information"; cat "$TESTER_INFO" ;;
+                info) echo "Information"; grep -v '^#' "$TESTER_INFO" ;;
                 shell) state=shell; printf '%s' "$prompt" ;;
                 *) echo "Huh?" ;;
             esac
