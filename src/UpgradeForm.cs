@@ -98,15 +98,15 @@ namespace FieldUpgrade
         }
 
         /// <summary>
-        /// The form disposes itself inside its own Closing event, so it cannot be shown again.
-        /// LantekConnection being null afterwards is what stops further polling.
+        /// Closing drops the timer and the connection, so the closed form is not shown again:
+        /// the next upgrade makes a new one. LantekConnection being null afterwards is what stops
+        /// further polling.
         /// </summary>
         private void UpgradeForm_Closing(object sender, CancelEventArgs e) 
         {
             this.timer1 = null;
             this.LantekConnection = null;
             this.connected = false;
-            this.Dispose();
 
             GC.Collect();
             Application.DoEvents();

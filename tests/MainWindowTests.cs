@@ -20,7 +20,7 @@ namespace FieldUpgrade.Tests
         /// <summary>
         /// Shows the main window as Program creates it, on an English system with no language saved.
         /// </summary>
-        static FieldUpgradeForm Start()
+        internal static FieldUpgradeForm Start()
         {
             Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
             var storage = new ApplicationStorage();

@@ -1,16 +1,19 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Resources;
+using System.Windows.Forms;
 using FieldUpgrade.Constants;
 using Xunit;
 
 namespace FieldUpgrade.Tests
 {
     /// <summary>
-    /// The type II upgrade through SerialDevice, joined as UpgradeForm joins it, against the
-    /// stand-in tester (stubs/serial-tester.sh) on a pseudo-terminal.
+    /// The type II upgrade against the stand-in tester (stubs/serial-tester.sh) on a
+    /// pseudo-terminal.
     /// </summary>
     public class SerialUpgradeTests : IDisposable
     {
@@ -34,7 +37,7 @@ namespace FieldUpgrade.Tests
             get { return Path.Combine(root, "storage"); }
         }
 
-        SerialDevice ConnectToTester(string acPower)
+        void StartTester(string acPower)
         {
             string info = Path.Combine(root, "tester.info");
             Directory.CreateDirectory(root);
@@ -43,40 +46,52 @@ namespace FieldUpgrade.Tests
             tester = Process.Start(new ProcessStartInfo("bash", string.Format("\"{0}\" \"{1}\" \"{2}\" \"{3}\"", Path.Combine(here, "serial-tester.sh"), ports, Storage, info)) { UseShellExecute = false });
             Assert.True(Dialogs.WaitFor(() => Directory.Exists(ports) && Directory.GetFileSystemEntries(ports).Any(), 10));
             Environment.SetEnvironmentVariable("FIELDUPGRADE_PORTS", ports);
-
-            var versions = new Version(LantekType.LantekII, paths.UpgradeDirectory);
-            var device = new SerialDevice(paths, versions);
-            string messages = string.Empty;
-            Assert.True(device.Connect(ref messages), messages);
-            Assert.Equal("COM5", device.Name);
-            Assert.Equal("3.0.3", versions.TesterVersion);
-            Assert.Equal("3.1.2", versions.UpgradeVersion);
-            return device;
         }
 
         [Fact]
-        public void UpgradeSendsTheNewestFirmwareToTheTester()
+        public void UpgradeButtonSendsTheNewestFirmwareAndGivesTheWindowBack()
         {
-            SerialDevice device = ConnectToTester("1");
-            string messages = string.Empty;
-            Dialogs.Answer(Dialogs.Click("Yes"));
-            Assert.True(device.Transfer(TransferDirectionT.Download, ref messages));
-            Assert.True(Dialogs.WaitFor(() => !device.TransferInProgress && device.Progress == TransferState.SuccessfulUpgrade, 60));
-            Assert.Null(Dialogs.Error);
-            Assert.Equal(TransferState.NoError, device.Error);
+            StartTester("1");
+            var prompts = new List<string>();
+            using (var form = MainWindowTests.Start())
+            {
+                int height = form.Height;
+                Dialogs.Answer(checklist =>
+                {
+                    Dialogs.Click("Check All")(checklist);
+                    Dialogs.Click("OK")(checklist);
+                },
+                Dialogs.Click("Yes", found => prompts.Add(found.Text)),
+                Dialogs.Click("Yes", fromTo => prompts.Add(fromTo.Text)),
+                progress => { },
+                Dialogs.Click("OK", done => prompts.Add(done.Text)));
+                // Under Mono a tick's exception leaves the modal loops, so a window that never
+                // gives control back fails the test instead of hanging it.
+                var stuck = new Timer { Interval = 120000 };
+                stuck.Tick += (sender, e) => { stuck.Dispose(); throw new TimeoutException("The upgrade window never returned"); };
+                stuck.Start();
+                ((Button)typeof(FieldUpgradeForm).GetField("buttonUpgrade", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).PerformClick();
+                stuck.Dispose();
 
+                Assert.Null(Dialogs.Error);
+                Assert.True(form.Enabled);
+                Assert.Equal(height, form.Height);
+            }
+            Assert.Equal(new[] { "LANTEK Upgrade", "Upgrade LANTEK II", "" }, prompts);
             byte[] firmware = File.ReadAllBytes(newest);
             byte[] padded = firmware.Concat(Enumerable.Repeat((byte)0x1A, (1024 - firmware.Length % 1024) % 1024)).ToArray();
             Assert.Equal(padded, File.ReadAllBytes(Path.Combine(Storage, "upgrade.tgz")));
             Assert.False(File.Exists(paths.UpgradeDirectory + "upgrade.tgz"));
-            device.Close(false);
         }
 
         [Fact]
         public void TesterOnBatteryIsRefusedAndNothingIsSent()
         {
-            SerialDevice device = ConnectToTester("0");
+            StartTester("0");
+            var versions = new Version(LantekType.LantekII, paths.UpgradeDirectory);
+            var device = new SerialDevice(paths, versions);
             string messages = string.Empty;
+            Assert.True(device.Connect(ref messages), messages);
             Dialogs.Answer(Dialogs.Click("Yes"), Dialogs.Click("OK", dialog => Assert.Equal("Serial Upgrade Failed", dialog.Text)));
             Assert.False(device.Transfer(TransferDirectionT.Download, ref messages));
             Assert.Null(Dialogs.Error);
