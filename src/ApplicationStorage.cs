@@ -71,26 +71,29 @@ namespace FieldUpgrade
         }
 
         /// <summary>
-        /// Returns "" on success or the exception message when serialization fails. FileMode.Create
-        /// replaces any earlier file.
+        /// Returns "" on success or the exception message when serialization fails. The settings
+        /// are serialized in memory first, so a failure leaves the earlier file as it was; only
+        /// then does FileMode.Create replace it.
         /// </summary>
         public String Save()
         {
             IsolatedStorageFile fileStore = IsolatedStorageFile.GetStore(IsolatedStorageScope.User | IsolatedStorageScope.Assembly, null, null);
+            MemoryStream buffer = new MemoryStream();
+            IFormatter formatter = new BinaryFormatter();
+            try
+            {
+                formatter.Serialize(buffer, this);
+            }
+            catch (Exception ex)
+            {
+                return (ex.Message);
+            }
             Stream stream = new IsolatedStorageFileStream(settingsFileName, FileMode.Create, fileStore);
             if (stream != null)
             {
                 try
                 {
-                    IFormatter formatter = new BinaryFormatter();
-                    try
-                    {
-                        formatter.Serialize(stream, this);
-                    }
-                    catch (Exception ex)
-                    {
-                        return (ex.Message);
-                    }
+                    buffer.WriteTo(stream);
                 }
                 finally
                 {

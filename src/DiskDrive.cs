@@ -42,6 +42,8 @@ namespace FieldUpgrade
         private static extern bool DeviceIoControl(IntPtr hDevice, int dwIoControlCode, IntPtr lpInBuffer, int nInBufferSize, IntPtr lpOutBuffer, int nOutBufferSize, ref int lpBytesReturned, IntPtr lpOverlapped);
         [DllImport("kernel32", SetLastError = true, CharSet = CharSet.Unicode)]
         private static extern IntPtr CreateFile(string lpFileName, int dwDesiredAccess, int dwShareMode, IntPtr lpSecurityAttributes, int dwCreationDisposition, int dwFlagsAndAttributes, IntPtr hTemplateFile);
+        [DllImport("kernel32", SetLastError = true)]
+        private static extern bool CloseHandle(IntPtr hObject);
 
         public Boolean Found
         {
@@ -70,16 +72,16 @@ namespace FieldUpgrade
         /// <summary>
         /// Keeps the first drive labelled LANTEK_DISK. A: and B: and optical drives are skipped,
         /// and a removable drive must be ready before its label is read, since reading VolumeLabel
-        /// on a drive that is not ready throws. An exception ends the scan with Drive left empty,
-        /// as the match is followed at once by break.
+        /// on a drive that is not ready throws. A drive whose label cannot be read is skipped, and
+        /// the scan goes on with the next one.
         /// </summary>
         public void Find()
         {
             DriveInfo[] drives = System.IO.DriveInfo.GetDrives();
             driveLetter = String.Empty;
-            try
+            foreach (DriveInfo d in drives)
             {
-                foreach (DriveInfo d in drives)
+                try
                 {
                     if (!d.Name.Contains("A:") && !d.Name.Contains("B:") && d.DriveType != DriveType.CDRom
                         && (d.DriveType != DriveType.Removable || d.IsReady == true) && d.VolumeLabel == "LANTEK_DISK")
@@ -91,9 +93,9 @@ namespace FieldUpgrade
                         break;
                     }
                 }
-            }
-            catch
-            {
+                catch
+                {
+                }
             }
         }
 
@@ -144,6 +146,7 @@ namespace FieldUpgrade
             DriveInfo drv = new DriveInfo(Drive);
             IntPtr ptr = OpenVolume(drv);
             result = DeviceIoControl(ptr, FSCTL_DISMOUNT_VOLUME, IntPtr.Zero, 0, IntPtr.Zero, 0, ref inf, IntPtr.Zero);
+            CloseHandle(ptr);
             return result;
         }
     }

@@ -1081,6 +1081,13 @@ namespace FieldUpgrade
                 }
             }
 
+            // With no firmware in the upgrade folder there is nothing to save.
+            if (lastModifiedImageFile == null)
+            {
+                MessageBox.Show(Localizer.Strings.GetString("CantFindUpgradeFile"), Localizer.Strings.GetString("LANTEKUpgrade"));
+                return;
+            }
+
             dlg.DefaultExt = "IDL";
             dlg.Filter = "LanTEK firmware (*.IDL) |*.IDL";
 
@@ -1147,19 +1154,21 @@ namespace FieldUpgrade
                 groupBoxCableType.Visible = true;
                 radioButtonSerial.Enabled = true;
                 radioButtonUSB.Enabled = true;
-                LantekConnection.Type = LantekType.LantekI;
+                if (LantekConnection != null)
+                    LantekConnection.Type = LantekType.LantekI;
                 storage["Lantek"] = LantekType.LantekI.ToString();
             }
         }
         private void radioButtonLantekII_CheckedChanged(object sender, System.EventArgs e)
         {
             // Choosing LantekII forces the serial button and hides the cable choice, so the serial
-            // connection is the one used.
+            // connection, when there is one, is the one used.
             if (radioButtonLantekII.Checked)
             {
                 radioButtonSerial.Checked = true;
                 groupBoxCableType.Visible = false;
-                LantekConnection.Type = LantekType.LantekII;
+                if (LantekConnection != null)
+                    LantekConnection.Type = LantekType.LantekII;
                 storage["Lantek"] = LantekType.LantekII.ToString();
             }
         }
@@ -1214,6 +1223,12 @@ namespace FieldUpgrade
         {
             if (this.timer1.Enabled)
             {
+                // With no connection there is no progress to read.
+                if (LantekConnection == null)
+                {
+                    return;
+                }
+
                 // The two cables report different progress codes, so the handler follows whichever
                 // cable button is checked.
                 if (radioButtonUSB.Checked)
@@ -1422,7 +1437,7 @@ namespace FieldUpgrade
                     DisplayMessages(Localizer.Strings.GetString("TesterRebootingMsg"));
                     
                     panelFileCopy.Visible = false;
-                    if (Localizer.Strings.BaseName.Equals("fr-FR"))
+                    if (Localizer.Strings.BaseName.Equals("fr"))
                     {
                         labelMessage.Font = new System.Drawing.Font("Arial", 17.75f , System.Drawing.FontStyle.Bold);
                     }
@@ -1446,7 +1461,7 @@ namespace FieldUpgrade
                     System.Threading.Thread.Sleep(500);
                     panelFileCopy.Visible = true;
 
-                    DisplayMessages(Localizer.Strings.GetString("ZModemFileTransfer") + " app.img" + Localizer.Strings.GetString("to") + ' ' + Localizer.Strings.GetString("LANTEK") + "\n");
+                    DisplayMessages(Localizer.Strings.GetString("ZModemFileTransfer") + " app.img " + Localizer.Strings.GetString("to") + ' ' + Localizer.Strings.GetString("LANTEK") + "\n");
                     break;
 
                 case 6:

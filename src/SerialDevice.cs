@@ -236,8 +236,8 @@ namespace FieldUpgrade
         #endregion 
         #region Private doers
         /// <summary>
-        /// Runs on the worker thread. The error is preset to SerialError so that a throw before the
-        /// upgrade sets its own code still ends as a failure in SerialUpgradeCompleted.
+        /// Runs on the worker thread. The error is preset to SerialError, and a throw sets
+        /// SerialPortError, so that an exception ends as a failure in SerialUpgradeCompleted.
         /// </summary>
         private void TransferTask(object sender, DoWorkEventArgs e)
         {
@@ -263,6 +263,7 @@ namespace FieldUpgrade
             }
             catch
             {
+                Connection.error = TransferState.SerialPortError;
                 backgroundSerial.ReportProgress(TransferState.SerialPortError);
             }
             InProgress = false;
@@ -371,19 +372,20 @@ namespace FieldUpgrade
                             subBuffer = "FWversion";
                             serial.lib.PutString("exit\r");                               // Turn Catalyst Annex user off
                             serial.lib.PutString("login IdealLantekII\r");
-                            // This loop and the next poll with no limit. If the tester never sends
-                            // the expected text, they never return.
+                            // This loop and the next two share one limit of 20 reads without the
+                            // expected text, so a device that never sends it fails identification.
+                            int tries = 0;
                             do
                             {
                                 System.Threading.Thread.Sleep(250);
                                 reply = serial.lib.GetString();
-                            } while (!(reply.Contains("successful login")));
+                            } while (!(reply.Contains("successful login")) && ++tries < 20);
                             serial.lib.PutString("info\r");
                             do
                             {
                                 System.Threading.Thread.Sleep(250);
                                 reply = serial.lib.GetString();
-                            } while (!(reply.Contains("Information")));
+                            } while (!(reply.Contains("Information")) && ++tries < 20);
                             // Reads until an empty reply and until the marker text has been seen.
                             // Once "NearEnd" has appeared, the marker becomes "Tests", so the
                             // listing is read through the test count.
@@ -394,9 +396,19 @@ namespace FieldUpgrade
                                 reply = serial.lib.GetString();
                                 if (all.Contains("NearEnd"))
                                     subBuffer = "Tests";
-                            } while (reply.Length > 0 || !all.Contains(subBuffer));
-                            Util.ParseIdentify(ref serial, all);
-                            messages = messages + "LANTEK II " + Constants.Localizer.Strings.GetString("ConnectedTo") + " " + serial.portname + "\n";
+                            } while (reply.Length > 0 || (!all.Contains(subBuffer) && ++tries < 20));
+                            if (all.Contains(subBuffer))
+                            {
+                                Util.ParseIdentify(ref serial, all);
+                                messages = messages + "LANTEK II " + Constants.Localizer.Strings.GetString("ConnectedTo") + " " + serial.portname + "\n";
+                            }
+                            else
+                            {
+                                messages = messages + "LANTEK II " + serial.portname + ": " + Constants.Localizer.Strings.GetString("Identificationfailed") + '\n';
+                                serial.portname = string.Empty;
+                                serial.lib.CloseComPort();
+                                closePort();
+                            }
                         }
                     }
                     else
@@ -467,6 +479,9 @@ namespace FieldUpgrade
                     }
                     Connection.com = System.Convert.ToInt32(snum, 10);
                     Connection.driver = description;
+                    // A port that failed before this one has dropped the library.
+                    if (null == Connection.lib)
+                        Connection.lib = new CdrvLibNet();
                     Identify(ref Connection, ref messages);
                 }
             }
@@ -482,7 +497,7 @@ namespace FieldUpgrade
         /// <summary>
         /// Uses the newest file whose name contains ".IDL" in the upgrade folder. For LantekII it
         /// is copied to upgrade.tgz and sent under that name, and the copy is deleted afterward. If
-        /// no file is found, nothing is sent.
+        /// no file is found, nothing is sent and the upgrade fails.
         /// </summary>
         public void SerialUpgradeVersion3(ref string message)
         {
@@ -519,7 +534,10 @@ namespace FieldUpgrade
             }
 
             if (filename == null)
+            {
+                Connection.error = TransferState.SerialError;
                 return;
+            }
             if (filename.IsReadOnly)
                 filename.IsReadOnly = false;
             serial.FlushReceiveBuffer();
@@ -605,8 +623,8 @@ namespace FieldUpgrade
             filename.Delete();      // Delete "upgrade.tgz"
         }          
         /// <summary>
-        /// Disposes the worker and drops the library instance. After this, Connect must create a
-        /// new library before any further serial call.
+        /// Disposes the worker, drops the library instance and marks the tester not connected.
+        /// After this, Connect must create a new library before any further serial call.
         /// </summary>
         private void closePort()
         {
@@ -625,6 +643,7 @@ namespace FieldUpgrade
                 Application.DoEvents();
                 Thread.Sleep(250);
                 Connection.lib = null;
+                Connection.connected = false;
                 GC.Collect();
             }
         }         
@@ -734,16 +753,23 @@ namespace FieldUpgrade
                     return;
                 }
             }
-            // Waits with no time limit for a reply of at least 5 characters that is not a "not in
-            // gzip" message. Only such a reply ends the wait and marks success.
+            // Waits for a reply of at least 5 characters that is not a "not in gzip" message, for
+            // up to 60 reads. Only such a reply marks success; without one the upgrade fails.
             buffer = string.Empty; 
-            while (buffer == string.Empty)
+            int reads = 0;
+            while (buffer == string.Empty && reads++ < Constant.SecondsWaitingForReboot)
             {
                 buffer = serial.GetString();
                 if (buffer.Length < Constant.FiveCharacters)
                     buffer = string.Empty;
                 else if (buffer.Contains(Constants.Reply.NotInGzip))
                     buffer = string.Empty;
+            }
+            if (buffer == string.Empty)
+            {
+                Connection.error = TransferState.SerialError;
+                backgroundSerial.ReportProgress(TransferState.SerialError);
+                return;
             }
             Connection.error = TransferState.NoError;
             backgroundSerial.ReportProgress(TransferState.SuccessfulUpgrade);

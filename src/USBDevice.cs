@@ -239,12 +239,15 @@ namespace FieldUpgrade
             message = String.Empty;
 			FileInfo upgrade = new FileInfo(LT.Pathnames.UpgradeDirectory + "app.img");
 			FileInfo shark   = new FileInfo(LT.Pathnames.UpgradeDirectory + "sharkos.img");
-			// Both images must be present; otherwise nothing is copied and progress stays at 0.
+			// Both images must be present; otherwise nothing is copied and the upgrade fails with
+			// code 61.
 			if (! upgrade.Exists || ! shark.Exists)
 			{
 				System.Windows.Forms.MessageBox.Show(Constants.Localizer.Strings.GetString("CantFind")
 					+ Constants.Localizer.Strings.GetString("UpgradeFiles")
 					+ Constants.Localizer.Strings.GetString("InUpgradeDirectory"));
+				LT.error = 61;
+				backgroundUSB.ReportProgress(61);
 				return;
 			}
 			// Clears the read-only flag on the source images before they are copied.
@@ -320,9 +323,19 @@ namespace FieldUpgrade
             this.progress = e.ProgressPercentage;
         }
 
+        /// <summary>
+        /// Only an upgrade that ended without an error reports 100. A failed one keeps its error
+        /// code, and an exception that escaped the worker ends as a file error (89).
+        /// </summary>
         private void USBUpgradeCompleted(Object sender, RunWorkerCompletedEventArgs e)
         {
-            this.progress = 100;
+            if (e.Error != null)
+            {
+                LT.error = 66;
+                this.progress = 89;
+            }
+            else if (LT.error == 0)
+                this.progress = 100;
         }
 
     }

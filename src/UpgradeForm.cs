@@ -98,12 +98,14 @@ namespace FieldUpgrade
         }
 
         /// <summary>
-        /// Closing drops the timer and the connection, so the closed form is not shown again:
-        /// the next upgrade makes a new one. LantekConnection being null afterwards is what stops
-        /// further polling.
+        /// Closing closes a connection that is still open, then drops the timer and the
+        /// connection, so the closed form is not shown again: the next upgrade makes a new one.
+        /// LantekConnection being null afterwards is what stops further polling.
         /// </summary>
         private void UpgradeForm_Closing(object sender, CancelEventArgs e) 
         {
+            if (this.LantekConnection != null && this.LantekConnection.IsConnected)
+                this.LantekConnection.Close(false);
             this.timer1 = null;
             this.LantekConnection = null;
             this.connected = false;
@@ -173,10 +175,11 @@ namespace FieldUpgrade
             
             this.DisplayMessages(FieldUpgrade.Constants.Localizer.Strings.GetString("CheckingConnection"));
 
-            // Reconnects only when the tester is not already connected.
+            // Reconnects only when the tester is not already connected; with no connection for the
+            // tester type there is nothing to connect.
             if (!((LantekConnection != null) && (this.LantekConnection.IsConnected)))
             {
-                if (!LantekConnection.Connect(ref messages))
+                if (LantekConnection == null || !LantekConnection.Connect(ref messages))
                 {
                     this.DisplayMessages(this.messages + '\n');
                     this.Close();
@@ -207,8 +210,10 @@ namespace FieldUpgrade
                 else
                     this.DisplayMessages(FieldUpgrade.Constants.Localizer.Strings.GetString("UpgradeCancelled"));
                 connected = false;
-                // After a failed start the tester is treated as unknown, versions are reset and
-                // the label is redrawn.
+                // After a failed start a port still open is closed, the tester is treated as
+                // unknown, versions are reset and the label is redrawn.
+                if (this.LantekConnection.IsConnected)
+                    this.LantekConnection.Close(false);
                 this.LantekConnection.Type = LantekType.Unknown;
                 Versions.Initialize();
                 this.UpgradeLabelUpdate();
@@ -348,14 +353,15 @@ namespace FieldUpgrade
                     this.labelMessage.BringToFront();
                     this.panelFileCopy.Visible = false;
                     break;
+                case 61:
                 case 62:
                 case 63:
                 case 64:
                 case 65:
                 case 66:
                 case 89:
-                    // The bar is reset and the timer stopped before the dialog opens. Code 89 has
-                    // no text, so only the reboot text is shown.
+                    // The bar is reset and the timer stopped before the dialog opens, and the window
+                    // closes after it. Code 89 has no text, so only the reboot text is shown.
                     this.progressBar1.Value = 0;
                     this.timer1.Stop();
                     string error;
@@ -363,6 +369,7 @@ namespace FieldUpgrade
                     error = this.ConvertErrorToMessage(Progress);
                     this.ErrorMessage(error + FieldUpgrade.Constants.Localizer.Strings.GetString("RebootLANTEK"), FieldUpgrade.Constants.Localizer.Strings.GetString("USBUpgrade"));
                     this.panelFileCopy.Visible = false;
+                    this.Close();
                     break;
                 case 70:
                 case 80:
@@ -455,7 +462,7 @@ namespace FieldUpgrade
                     this.labelMessage.Visible = false;
                     Thread.Sleep(500);
                     this.panelFileCopy.Visible = true;
-                    this.DisplayMessages(FieldUpgrade.Constants.Localizer.Strings.GetString("ZModemFileTransfer") + " app.img" + FieldUpgrade.Constants.Localizer.Strings.GetString("to") + ' ' + FieldUpgrade.Constants.Localizer.Strings.GetString("LANTEK") + '\n');
+                    this.DisplayMessages(FieldUpgrade.Constants.Localizer.Strings.GetString("ZModemFileTransfer") + " app.img " + FieldUpgrade.Constants.Localizer.Strings.GetString("to") + ' ' + FieldUpgrade.Constants.Localizer.Strings.GetString("LANTEK") + '\n');
                     this.progressBar1.PerformStep();
                     break;
 

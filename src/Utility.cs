@@ -60,12 +60,12 @@ namespace FieldUpgrade
                         }
                         // The one second wait gives the tester time to reply before polling.
                         System.Threading.Thread.Sleep(1000);
-                        // Blocks until a non-empty line arrives; retry only counts the attempts.
+                        // Waits for a non-empty line for up to 20 reads.
                         do
                         {
                             resp = serial.lib.GetString();
                             retry++;
-                        } while(resp.Length == 0);
+                        } while(resp.Length == 0 && retry < 20);
                         do
                         {
                             // Parse the Battery Level
@@ -101,13 +101,15 @@ namespace FieldUpgrade
                         serial.lib.PutString("exit\n");
                         // Log back in to get the attention of the tester
                         serial.lib.PutString("login IdealLantekII\r");
-                        // Blocks until the reply contains "successful login".
+                        // Waits for "successful login"; this wait and the next two share one limit of
+                        // 20 reads without the expected text.
+                        retry = 0;
                         do
                         {
                             // Check for the resulting tester response "success login"
                             System.Threading.Thread.Sleep(100);
                             resp = serial.lib.GetString();
-                        } while (!resp.Contains("successful login"));
+                        } while (!resp.Contains("successful login") && ++retry < 20);
                         // Get the "INFORMATION STATUS" from the tester
                         serial.lib.PutString("info\r");
                         do
@@ -115,9 +117,9 @@ namespace FieldUpgrade
                             // Wait for the start of the response
                             System.Threading.Thread.Sleep(250);
                             resp = serial.lib.GetString();
-                        } while (!resp.Contains("Information"));
-                        // Reading continues through empty reads until FWversion has been seen, and
-                        // then until a read comes back empty.
+                        } while (!resp.Contains("Information") && ++retry < 20);
+                        // Reading continues through empty reads until FWversion has been seen, within
+                        // that limit, and then until a read comes back empty.
                         do
                         {
                             System.Threading.Thread.Sleep(250);
@@ -171,10 +173,11 @@ namespace FieldUpgrade
                             // ERRORS{0}           *
                             response = response + resp + '\n';
                             resp = serial.lib.GetString();
-                        } while (resp.Length > 0 || !response.Contains("FWversion")); // Continue Search for Battery Level
+                        } while (resp.Length > 0 || (!response.Contains("FWversion") && ++retry < 20)); // Continue Search for Battery Level
                         // Braces are not separators, so "AC = 1" yields the tokens "AC" and "1",
                         // but "AC{-1}" stays one token. After the loop, index points at the token
-                        // following "AC".
+                        // following "AC", or past the end when there is none, which reads as not
+                        // on AC.
                         String[] strings = response.Split(new char[] { ' ', '=', '(', ')', '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
                         int index = 0;
                         // Find the Battery AC setting
@@ -187,7 +190,7 @@ namespace FieldUpgrade
 
                             }
                         }
-                        bool ac = (strings[index] == "1");
+                        bool ac = (index < strings.Length && strings[index] == "1");
                         // Return the battery status
                         if (ac == true)
                         {

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using System.IO;
 
@@ -80,14 +81,14 @@ namespace FieldUpgrade
         /// <returns></returns>
         public Boolean TesterIsVersion_3()
         {
-            // Parses at most the first five characters as a float using the current culture, e.g.
-            // "2.9500" gives "2.950", 2.95, false. Text that is not a number throws
-            // FormatException.
+            // Parses at most the first five characters as a float with a point as the decimal
+            // separator whatever the culture, e.g. "2.9500" gives "2.950", 2.95, false. Text that
+            // is not a number throws FormatException.
             bool v3 = false;
             if (testerVersion.Length > 5)
             {
                 string verstr = testerVersion.Substring(0, 5);
-                float ver = float.Parse(verstr);
+                float ver = float.Parse(verstr, CultureInfo.InvariantCulture);
                 if (ver.CompareTo(3.0000f) >= 0)
                 {
                     v3 = true;
@@ -99,7 +100,7 @@ namespace FieldUpgrade
             }
             else if (testerVersion.Length > 0)
             {
-                if (float.Parse(testerVersion).CompareTo(3.0000f) >= 0)
+                if (float.Parse(testerVersion, CultureInfo.InvariantCulture).CompareTo(3.0000f) >= 0)
                 {
                     v3 = true;
                 }
@@ -129,7 +130,7 @@ namespace FieldUpgrade
             if (upgradeVersion.Length > 5)
             {
                 string verstr = UpgradeVersion.Substring(0, 5);
-                float ver = float.Parse(verstr);
+                float ver = float.Parse(verstr, CultureInfo.InvariantCulture);
                 if (ver.CompareTo(3.0000f) > 0)
                 {
                     v3 = true;
@@ -141,7 +142,7 @@ namespace FieldUpgrade
             }
             else
             {
-                if (float.Parse(upgradeVersion).CompareTo(3.0000f) > 0)
+                if (float.Parse(upgradeVersion, CultureInfo.InvariantCulture).CompareTo(3.0000f) > 0)
                 {
                     v3 = true;
                 }
@@ -166,7 +167,7 @@ namespace FieldUpgrade
             String shark_version = ReadVersionImage(path + @"\" + @"sharkos.img");
             String idl_version = ReadVersion3(path);
             // LantekI fails only when neither image yields a version; otherwise upgradeVersion is
-            // taken from app.img.
+            // taken from app.img, or from sharkos.img when app.img has none.
             if(testerType == LantekType.LantekI && app_version == String.Empty && shark_version == string.Empty){
                 result = false;
             } else if (testerType == LantekType.LantekII && idl_version == string.Empty){
@@ -178,7 +179,7 @@ namespace FieldUpgrade
                 {
                     case LantekType.LantekI:
                         // Load things we need
-                        upgradeVersion = app_version;
+                        upgradeVersion = (app_version != String.Empty) ? app_version : shark_version;
                         result = true;
                         break;
                     case LantekType.LantekII:

@@ -59,9 +59,25 @@ namespace FieldUpgrade.Tests
                     Dialogs.Click("OK")(checklist);
                 }, Dialogs.Click("OK", noTester => captions.Add(noTester.Text)));
                 ((Button)typeof(FieldUpgradeForm).GetField("buttonUpgrade", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).PerformClick();
+
+                // An upgrade window for no known tester type has nothing to start.
+                var unknown = new Version(LantekType.Unknown, new Paths().UpgradeDirectory);
+                Assert.False(new UpgradeForm(form.Location, form.labelUpgrade, ref unknown).StartUpgrade());
             }
             Assert.Null(Dialogs.Error);
             Assert.Equal(new[] { "USB Upgrade Checklist", "USB Upgrade Checklist", "LANTEK Upgrade" }, captions);
+        }
+
+        [Fact]
+        public void TesterTypeButtonsNeedNoConnection()
+        {
+            using (var form = Start())
+            {
+                Func<string, RadioButton> button = name => (RadioButton)typeof(FieldUpgradeForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                button("radioButtonLantekI").Checked = true;
+                button("radioButtonLantekII").Checked = true;
+                Assert.True(button("radioButtonSerial").Checked);
+            }
         }
 
         [Fact]
@@ -106,12 +122,20 @@ namespace FieldUpgrade.Tests
         public void SaveAsCopiesTheNewestFirmwareWhereTheUserChose()
         {
             string folder = new Paths().UpgradeDirectory;
+            string refusal = null;
+            Dialogs.Error = null;
+            using (var form = Start())
+            {
+                Dialogs.Answer(Dialogs.Click("OK", box => refusal = box.Text));
+                Item(form, "saveAsToolStripMenuItem").PerformClick();
+            }
+            Assert.Equal("LANTEK Upgrade", refusal);
+
             string older = Firmware.Write(folder, "LT2_3.0.0.IDL", "3.0.0", 2);
             string newest = Firmware.Write(folder, "LT2_3.1.0.IDL", "3.1.0", 0);
             string target = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".IDL");
             try
             {
-                Dialogs.Error = null;
                 using (var form = Start())
                 {
                     Dialogs.Answer(dialog =>

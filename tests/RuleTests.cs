@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using Xunit;
 
 namespace FieldUpgrade.Tests
@@ -67,6 +69,12 @@ namespace FieldUpgrade.Tests
             Assert.Equal(string.Empty, typeTwo.TesterVersion);
             Assert.Equal(string.Empty, typeTwo.UpgradeVersion);
 
+            Directory.CreateDirectory(folder + "os");
+            Firmware.Write(folder + "os", "sharkos.img", "2.8", 0);
+            var osOnly = new Version(LantekType.LantekI, folder + "os" + Path.DirectorySeparatorChar);
+            Assert.True(osOnly.CheckVersion(folder + "os"));
+            Assert.Equal("2.8", osOnly.UpgradeVersion);
+
             Directory.CreateDirectory(folder + "empty");
             var noImages = new Version(LantekType.LantekII, folder + "empty" + Path.DirectorySeparatorChar);
             Assert.False(noImages.CheckVersion(folder + "empty"));
@@ -88,6 +96,21 @@ namespace FieldUpgrade.Tests
 
             version.TesterVersion = string.Empty;
             Assert.True(version.TesterIsVersion_3());
+
+            // A machine whose culture writes a decimal comma reads the point all the same.
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                version.TesterVersion = "2.95";
+                version.UpgradeVersion = "2.95";
+                Assert.False(version.TesterIsVersion_3());
+                Assert.False(version.UpgradeIsVersion_3());
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -138,6 +161,15 @@ namespace FieldUpgrade.Tests
             other["RuleTests"] = "changed";
             other.ReLoad();
             Assert.Equal(value, other["RuleTests"]);
+
+            // A value that cannot be saved leaves the saved file as it was.
+            other["RuleTests.unsaved"] = new Unserializable();
+            Assert.NotEqual("", other.Save());
+            Assert.Equal(value, new ApplicationStorage()["RuleTests"]);
+        }
+
+        class Unserializable
+        {
         }
     }
 }

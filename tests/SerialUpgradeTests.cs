@@ -5,8 +5,10 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Resources;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using FieldUpgrade.Constants;
+using WCSC.Commdrv;
 using Xunit;
 
 namespace FieldUpgrade.Tests
@@ -23,6 +25,7 @@ namespace FieldUpgrade.Tests
         readonly string older;
         readonly string newest;
         Process tester;
+        Process other;
 
         public SerialUpgradeTests()
         {
@@ -37,12 +40,17 @@ namespace FieldUpgrade.Tests
             get { return Path.Combine(root, "storage"); }
         }
 
-        void StartTester(string acPower)
+        string Ports
+        {
+            get { return Path.Combine(root, "ports"); }
+        }
+
+        void StartTester(string acLine)
         {
             string info = Path.Combine(root, "tester.info");
             Directory.CreateDirectory(root);
-            File.WriteAllText(info, File.ReadAllText(Path.Combine(here, "serial-tester.info")).Replace("AC = 1", "AC = " + acPower));
-            string ports = Path.Combine(root, "ports");
+            File.WriteAllText(info, File.ReadAllText(Path.Combine(here, "serial-tester.info")).Replace("AC = 1", acLine));
+            string ports = Ports;
             tester = Process.Start(new ProcessStartInfo("bash", string.Format("\"{0}\" \"{1}\" \"{2}\" \"{3}\"", Path.Combine(here, "serial-tester.sh"), ports, Storage, info)) { UseShellExecute = false });
             Assert.True(Dialogs.WaitFor(() => Directory.Exists(ports) && Directory.GetFileSystemEntries(ports).Any(), 10));
             Environment.SetEnvironmentVariable("FIELDUPGRADE_PORTS", ports);
@@ -51,7 +59,7 @@ namespace FieldUpgrade.Tests
         [Fact]
         public void UpgradeButtonSendsTheNewestFirmwareAndGivesTheWindowBack()
         {
-            StartTester("1");
+            StartTester("AC = 1");
             var prompts = new List<string>();
             using (var form = MainWindowTests.Start())
             {
@@ -87,7 +95,7 @@ namespace FieldUpgrade.Tests
         [Fact]
         public void TesterOnBatteryIsRefusedAndNothingIsSent()
         {
-            StartTester("0");
+            StartTester("AC = 0");
             var versions = new Version(LantekType.LantekII, paths.UpgradeDirectory);
             var device = new SerialDevice(paths, versions);
             string messages = string.Empty;
@@ -98,13 +106,92 @@ namespace FieldUpgrade.Tests
             Assert.False(File.Exists(Path.Combine(Storage, "upgrade.tgz")));
         }
 
+        /// <summary>
+        /// Another device behind a "Gadget Serial" port, before the tester's: it answers "Huh?" to
+        /// every line.
+        /// </summary>
+        void StartOtherDevice()
+        {
+            string port = Path.Combine(Ports, "Gadget Serial (COM3)");
+            other = Process.Start(new ProcessStartInfo("socat", string.Format("pty,raw,echo=0,link=\"{0}\" \"SYSTEM:while read -r l; do echo Huh?; done,pty,echo=0,icrnl\"", port)) { UseShellExecute = false });
+            Assert.True(Dialogs.WaitFor(() => File.Exists(port), 10));
+        }
+
+        [Fact]
+        public async Task AnotherDeviceOnAGadgetPortIsPassedOverForTheTester()
+        {
+            StartTester("AC = 1");
+            StartOtherDevice();
+            var device = new SerialDevice(paths, new Version(LantekType.LantekII, paths.UpgradeDirectory));
+            string messages = string.Empty;
+            Task<bool> connect = Task.Run(() => device.Connect(ref messages));
+            Assert.Same(connect, await Task.WhenAny(connect, Task.Delay(TimeSpan.FromSeconds(90))));
+            Assert.True(await connect, messages);
+            Assert.Equal("LANTEK II COM3: The LANTEK could not be identified.\nLANTEK II connected to COM5\n", messages);
+        }
+
+        [Fact]
+        public void TransferWithoutFirmwareOrWithAFailedCopyFails()
+        {
+            StartTester("AC = 1");
+            var device = new SerialDevice(paths, new Version(LantekType.LantekII, paths.UpgradeDirectory));
+            string messages = string.Empty;
+            Assert.True(device.Connect(ref messages), messages);
+
+            string firmware = paths.UpgradeDirectory;
+            paths.UpgradeDirectory = Path.Combine(root, "empty") + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(paths.UpgradeDirectory);
+            Assert.Equal(TransferState.SerialError, Upgrade(device));
+
+            paths.UpgradeDirectory = firmware;
+            Directory.CreateDirectory(firmware + "upgrade.tgz");
+            Assert.Equal(TransferState.SerialError, Upgrade(device));
+        }
+
+        /// <summary>
+        /// Confirms the upgrade and waits for the worker's last code.
+        /// </summary>
+        static int Upgrade(SerialDevice device)
+        {
+            string messages = string.Empty;
+            device.Progress = 0;
+            Dialogs.Answer(Dialogs.Click("Yes"));
+            Assert.True(device.Transfer(TransferDirectionT.Download, ref messages), messages);
+            Assert.True(Dialogs.WaitFor(() => device.Progress == TransferState.SerialError || device.Progress == TransferState.SuccessfulUpgrade, 30));
+            return device.Progress;
+        }
+
+        [Fact]
+        public async Task BatteryCheckEndsWithoutAnACValueOrAnyAnswer()
+        {
+            StartTester("AC{1}");
+            var utility = new Utility();
+            Assert.False(await BatteryLevelOK(utility, 5, LantekType.LantekII));
+
+            File.WriteAllText(Path.Combine(Ports, "Gadget Serial (COM3)"), string.Empty);
+            Assert.False(await BatteryLevelOK(utility, 3, LantekType.LantekII));
+            Assert.False(await BatteryLevelOK(utility, 3, LantekType.LantekI));
+        }
+
+        static async Task<bool> BatteryLevelOK(Utility utility, int com, LantekType type)
+        {
+            var serial = new SerialDevice.SerialConnection { lib = new CdrvLibNet() };
+            Assert.Equal(CdrvLibNet.CommStatus.NoError, serial.lib.OpenComPort(com, 1024, 1024));
+            serial.lib.SetTimeout(500);
+            Task<bool> check = Task.Run(() => utility.BatteryLevelOK(serial, type));
+            Assert.Same(check, await Task.WhenAny(check, Task.Delay(TimeSpan.FromSeconds(60))));
+            return await check;
+        }
+
         public void Dispose()
         {
-            if (tester != null)
+            foreach (Process process in new[] { tester, other }.Where(p => p != null))
             {
-                Process.Start("kill", tester.Id.ToString()).WaitForExit();
-                tester.WaitForExit(5000);
+                Process.Start("kill", process.Id.ToString()).WaitForExit();
+                process.WaitForExit(5000);
             }
+            if (Directory.Exists(paths.UpgradeDirectory + "upgrade.tgz"))
+                Directory.Delete(paths.UpgradeDirectory + "upgrade.tgz", true);
             File.Delete(older);
             File.Delete(newest);
             if (Directory.Exists(root))
