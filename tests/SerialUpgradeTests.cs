@@ -15,7 +15,8 @@ namespace FieldUpgrade.Tests
 {
     /// <summary>
     /// The type II upgrade against the stand-in tester (stubs/serial-tester.sh) on a
-    /// pseudo-terminal.
+    /// pseudo-terminal. The tests block instead of awaiting: Mono posts a worker's progress to the
+    /// thread that first used Windows Forms, so every test stays on the runner's thread.
     /// </summary>
     public class SerialUpgradeTests : IDisposable
     {
@@ -118,15 +119,15 @@ namespace FieldUpgrade.Tests
         }
 
         [Fact]
-        public async Task AnotherDeviceOnAGadgetPortIsPassedOverForTheTester()
+        public void AnotherDeviceOnAGadgetPortIsPassedOverForTheTester()
         {
             StartTester("AC = 1");
             StartOtherDevice();
             var device = new SerialDevice(paths, new Version(LantekType.LantekII, paths.UpgradeDirectory));
             string messages = string.Empty;
             Task<bool> connect = Task.Run(() => device.Connect(ref messages));
-            Assert.Same(connect, await Task.WhenAny(connect, Task.Delay(TimeSpan.FromSeconds(90))));
-            Assert.True(await connect, messages);
+            Assert.True(connect.Wait(TimeSpan.FromSeconds(90)));
+            Assert.True(connect.Result, messages);
             Assert.Equal("LANTEK II COM3: The LANTEK could not be identified.\nLANTEK II connected to COM5\n", messages);
         }
 
@@ -162,25 +163,25 @@ namespace FieldUpgrade.Tests
         }
 
         [Fact]
-        public async Task BatteryCheckEndsWithoutAnACValueOrAnyAnswer()
+        public void BatteryCheckEndsWithoutAnACValueOrAnyAnswer()
         {
             StartTester("AC{1}");
             var utility = new Utility();
-            Assert.False(await BatteryLevelOK(utility, 5, LantekType.LantekII));
+            Assert.False(BatteryLevelOK(utility, 5, LantekType.LantekII));
 
             File.WriteAllText(Path.Combine(Ports, "Gadget Serial (COM3)"), string.Empty);
-            Assert.False(await BatteryLevelOK(utility, 3, LantekType.LantekII));
-            Assert.False(await BatteryLevelOK(utility, 3, LantekType.LantekI));
+            Assert.False(BatteryLevelOK(utility, 3, LantekType.LantekII));
+            Assert.False(BatteryLevelOK(utility, 3, LantekType.LantekI));
         }
 
-        static async Task<bool> BatteryLevelOK(Utility utility, int com, LantekType type)
+        static bool BatteryLevelOK(Utility utility, int com, LantekType type)
         {
             var serial = new SerialDevice.SerialConnection { lib = new CdrvLibNet() };
             Assert.Equal(CdrvLibNet.CommStatus.NoError, serial.lib.OpenComPort(com, 1024, 1024));
             serial.lib.SetTimeout(500);
             Task<bool> check = Task.Run(() => utility.BatteryLevelOK(serial, type));
-            Assert.Same(check, await Task.WhenAny(check, Task.Delay(TimeSpan.FromSeconds(60))));
-            return await check;
+            Assert.True(check.Wait(TimeSpan.FromSeconds(60)));
+            return check.Result;
         }
 
         public void Dispose()
