@@ -1245,7 +1245,7 @@ namespace FieldUpgrade
                         return;
                     }
     
-                if (LantekConnection.Progress == 100)
+                if (LantekConnection.Progress == TransferState.SuccessfulUpgrade)
                 {
                     timer1.Stop();
                     EnableControls();
@@ -1281,22 +1281,22 @@ namespace FieldUpgrade
 
             switch (progress)
             {
-                case 61:
+                case TransferState.UpgradeFilesNotFound:
                     s = Localizer.Strings.GetString("CantFindUpgradeFile");
                     break;
-                case 62:
+                case TransferState.ErrorWritingAppTmpFile:
                     s = Localizer.Strings.GetString("ErrorWritingAppTmpFile");
                     break;
-                case 63:
+                case TransferState.ErrorWritingOSTmpFile:
                     s = Localizer.Strings.GetString("ErrorWritingOSTmpFile");
                     break;
-                case 64:
+                case TransferState.AppDataMismatch:
                     s = Localizer.Strings.GetString("AppDataMismatch");
                     break;
-                case 65:
+                case TransferState.OSDataMismatch:
                     s = Localizer.Strings.GetString("OSDataMismatch");
                     break;
-                case 66:
+                case TransferState.FatalFileIOError:
                     s = Localizer.Strings.GetString("FatalFileIOError");
                     break;
             }
@@ -1317,7 +1317,7 @@ namespace FieldUpgrade
             // last stage seen.
             switch (Progress)
             {
-                case 10:
+                case TransferState.StartUSBUpgrade:
                     DisplayMessages(LantekUSB.Name + ' ' + Localizer.Strings.GetString("mounted") + "\n" + 
                                     Localizer.Strings.GetString("Found") + ' ' + "app.img & sharkos.img" + ' ' +
                                     Localizer.Strings.GetString("Version") + ' ' + Versions.UpgradeVersion + '\n');
@@ -1327,16 +1327,16 @@ namespace FieldUpgrade
                     panelFileCopy.Visible = true;
                     break;
 
-                case 20:
+                case TransferState.CopyFirstFile:
                     DisplayMessages(Localizer.Strings.GetString("Copy") + ' ' + "app.img" + ' ' + Localizer.Strings.GetString("to") + ' ' + LantekUSB.Name + " ... ");
                     break;
 
-                case 30:
+                case TransferState.FirstFileDone:
                     backgroundFileCopy.CancelAsync();
                     panelFileCopy.Visible = false;
                     break;
 
-                case 40:
+                case TransferState.CopySecondFile:
                     DisplayMessages(Localizer.Strings.GetString("Copy") + ' ' + "sharkos.img" + ' ' + Localizer.Strings.GetString("to") + ' ' + LantekUSB.Name + " ... ");
 
                     backgroundFileCopy.CancelAsync();
@@ -1354,7 +1354,7 @@ namespace FieldUpgrade
                     panelFileCopy.Visible = true;
                     break;
 
-                case 60:
+                case TransferState.ValidatingFiles:
                     DisplayMessages(Localizer.Strings.GetString("Done") + Localizer.Strings.GetString("Validating") + " .");
                     labelMessage.Text = Localizer.Strings.GetString("ValidatingFiles");
                     labelMessage.Visible = true;
@@ -1363,12 +1363,12 @@ namespace FieldUpgrade
                     panelFileCopy.Visible = false;
                     break;
 
-                case 62:
-                case 63:
-                case 64:
-                case 65:
-                case 66:
-                case 89:
+                case TransferState.ErrorWritingAppTmpFile:
+                case TransferState.ErrorWritingOSTmpFile:
+                case TransferState.AppDataMismatch:
+                case TransferState.OSDataMismatch:
+                case TransferState.FatalFileIOError:
+                case TransferState.USBError:
                     DisplayMessages(LantekUSB.Message);
                     string s = ConvertErrorToMessage(Progress);
                     ErrorMessage(s + Localizer.Strings.GetString("RebootLANTEK"), Localizer.Strings.GetString("USBUpgrade"));
@@ -1376,9 +1376,9 @@ namespace FieldUpgrade
                     backgroundFileCopy.CancelAsync();
                     break;
 
-                case 70:
-                case 80:
-                case 90:
+                case TransferState.APPDataMatches:
+                case TransferState.OSDataMatches:
+                case TransferState.FilesOverwritten:
                 case 92:
                 case 94:
                 case 96:
@@ -1387,7 +1387,7 @@ namespace FieldUpgrade
                     DisplayMessages(".");
                     break;
 
-                case 100:
+                case TransferState.SuccessfulUpgrade:
                     // The timer stops before the modal box opens. A MessageBox keeps pumping
                     // messages, so the Tick handler could otherwise run again while the box is
                     // open.
@@ -1400,7 +1400,7 @@ namespace FieldUpgrade
                     EnableControls();
                     break;
 
-                case 0:
+                case TransferState.NoError:
                 default:
                     break;
             }
@@ -1416,7 +1416,7 @@ namespace FieldUpgrade
             // those from running on the next tick.
             switch (Progress)
             {
-                case 2:
+                case TransferState.SendFirstFile:
                     if (Progress == progressvalue)
                     {
                         return;
@@ -1428,7 +1428,7 @@ namespace FieldUpgrade
                     DisplayMessages(Localizer.Strings.GetString("ZModemFileTransfer") + ' ' + "sharkos.img" + ' ' + Localizer.Strings.GetString("to") + ' ' + Localizer.Strings.GetString("LANTEK") + '\n');
                     break;
 
-                case 3:
+                case TransferState.TesterRebooting:
                     if (Progress == progressvalue)
                     {
                         return;
@@ -1451,7 +1451,7 @@ namespace FieldUpgrade
                     backgroundFileCopy.CancelAsync();
                     break;
 
-                case 4:
+                case TransferState.SendSecondFile:
                     if (Progress == progressvalue)
                     {
                         return;
@@ -1464,7 +1464,7 @@ namespace FieldUpgrade
                     DisplayMessages(Localizer.Strings.GetString("ZModemFileTransfer") + " app.img " + Localizer.Strings.GetString("to") + ' ' + Localizer.Strings.GetString("LANTEK") + "\n");
                     break;
 
-                case 6:
+                case TransferState.SendOneFile:
                     if (Progress == progressvalue)
                     {
                         return;
@@ -1474,8 +1474,8 @@ namespace FieldUpgrade
                     DisplayMessages(Localizer.Strings.GetString("ZModemFileTransfer") + ' ' + Localizer.Strings.GetString("UpgradeToLANTEKII"));
                     break;
 
-                case 7:
-                case 100:
+                case TransferState.FileTransferOK:
+                case TransferState.SuccessfulUpgrade:
                     // Completion is handled only after some earlier nonzero stage has been
                     // recorded. While progressvalue is still 0, this returns before the value is
                     // stored, so the timer keeps polling.
@@ -1488,7 +1488,7 @@ namespace FieldUpgrade
                     EnableControls();
 
                     labelMessage.Visible = false;
-                    if (LantekSerial.Error != 0)
+                    if (LantekSerial.Error != TransferState.NoError)
                     {
                         DisplayMessages(LantekSerial.Message);
 
@@ -1510,12 +1510,12 @@ namespace FieldUpgrade
                     System.Threading.Thread.Sleep(2000);
                     break;
 
-                case 89:
-                case 90:
-                case 91:
-                case 92:
-                case 93:
-                case 99:
+                case TransferState.SerialPortError:
+                case TransferState.ErrorSending1stFile:
+                case TransferState.DidNotGetTrueResponse:
+                case TransferState.DidNotGetUploadResponse:
+                case TransferState.ErrorSending2ndFile:
+                case TransferState.SerialError:
                     
                     labelMessage.Visible = false;
                     // These failure codes have no repeat guard. Stopping the timer before the
@@ -1540,9 +1540,9 @@ namespace FieldUpgrade
                     LantekConnection.Close(false);
                     System.Threading.Thread.Sleep(2000);
                     break;
-                case 0:
-                case 1:
-                case 5:
+                case TransferState.NoError:
+                case TransferState.StartSerialUpgrade:
+                case TransferState.FileTransfering:
                 case 94:
                 case 95:
                 case 96:

@@ -432,7 +432,7 @@ namespace FieldUpgrade
             Connection.com = 0;
             Connection.baudrate = 0;
             Connection.driver = string.Empty;
-            Connection.error = 0;
+            Connection.error = TransferState.NoError;
             Connection.tester.tests = 0;
             Connection.tester.model = string.Empty;
             Connection.tester.serialnumber = string.Empty;

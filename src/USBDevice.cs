@@ -7,6 +7,8 @@ namespace FieldUpgrade
 	using System.Threading;
     using System.ComponentModel;
 
+	using Constants;
+
 	/// <summary>
 	/// USB Header file for Controlling Lantek Tester on USB
 	/// </summary>
@@ -194,7 +196,7 @@ namespace FieldUpgrade
             // TransferInProgress is true only while the worker runs this method. It is still false
             // when Transfer returns.
             InProgress = true;
-            LT.error = 0;
+            LT.error = TransferState.NoError;
             // The message field is passed by reference, so the worker thread writes the text that
             // Message later returns.
             USBUpgrade(LT.Disk.Drive, ref message);
@@ -211,14 +213,14 @@ namespace FieldUpgrade
             if (upgrade.Exists)
             {
                 Thread.Sleep(500);
-                backgroundUSB.ReportProgress(10);
+                backgroundUSB.ReportProgress(TransferState.StartUSBUpgrade);
                 Thread.Sleep(1000);
-                backgroundUSB.ReportProgress(20);
+                backgroundUSB.ReportProgress(TransferState.CopyFirstFile);
                 // CopyTo without overwrite throws if the file already exists on the drive. This
                 // method has no catch of its own.
                 upgrade.CopyTo(USBDrive + upgrade.Name);
                 Thread.Sleep(1000);
-                backgroundUSB.ReportProgress(30);
+                backgroundUSB.ReportProgress(TransferState.FirstFileDone);
                 tofile = new FileInfo(LT.Disk.Drive + "version.txt");
                 tofile.Delete();
                 LT.Disk.Dismount(LT.Disk.Drive); //Dismount the CDROM DRIVE FROM WINDOWS VIEW
@@ -227,7 +229,7 @@ namespace FieldUpgrade
                 {
                     Thread.Sleep(1000);
                     if (i % 4 == 0)
-                        backgroundUSB.ReportProgress(90 + (i / 4));
+                        backgroundUSB.ReportProgress(TransferState.FilesOverwritten + (i / 4));
 
                 }
             }
@@ -246,17 +248,17 @@ namespace FieldUpgrade
 				System.Windows.Forms.MessageBox.Show(Constants.Localizer.Strings.GetString("CantFind")
 					+ Constants.Localizer.Strings.GetString("UpgradeFiles")
 					+ Constants.Localizer.Strings.GetString("InUpgradeDirectory"));
-				LT.error = 61;
-				backgroundUSB.ReportProgress(61);
+				LT.error = TransferState.UpgradeFilesNotFound;
+				backgroundUSB.ReportProgress(TransferState.UpgradeFilesNotFound);
 				return;
 			}
 			// Clears the read-only flag on the source images before they are copied.
 			if ( upgrade.IsReadOnly ) upgrade.IsReadOnly = false;
 			if ( shark.IsReadOnly )	shark.IsReadOnly = false;
             Thread.Sleep(1000);
-            backgroundUSB.ReportProgress(10);
+            backgroundUSB.ReportProgress(TransferState.StartUSBUpgrade);
             Thread.Sleep(1000);
-            backgroundUSB.ReportProgress(20);
+            backgroundUSB.ReportProgress(TransferState.CopyFirstFile);
             try
             {
                 FileInfo upgradedelete = new FileInfo(USBDrive + "\\app.tmp");
@@ -276,11 +278,11 @@ namespace FieldUpgrade
                 // overwritten only after both temporary copies succeed.
                 upgrade.CopyTo(USBDrive + "\\app.tmp");
                 Thread.Sleep(1000);
-                backgroundUSB.ReportProgress(30);
+                backgroundUSB.ReportProgress(TransferState.FirstFileDone);
                 Thread.Sleep(1000);
-                backgroundUSB.ReportProgress(40);
+                backgroundUSB.ReportProgress(TransferState.CopySecondFile);
                 shark.CopyTo(USBDrive + "\\sharkos.tmp");
-                backgroundUSB.ReportProgress(60);
+                backgroundUSB.ReportProgress(TransferState.ValidatingFiles);
                 FileInfo appupgrade = new FileInfo(USBDrive + "\\app.tmp");
                 FileInfo sharkupgrade = new FileInfo(USBDrive + "\\sharkos.tmp");
                 // Overwrite is true here because the drive already holds the previous .img files.
@@ -288,15 +290,15 @@ namespace FieldUpgrade
                 sharkupgrade.CopyTo(USBDrive + "\\sharkos.img", true);
                 appupgrade.Delete();
                 sharkupgrade.Delete();
-                backgroundUSB.ReportProgress(90);
+                backgroundUSB.ReportProgress(TransferState.FilesOverwritten);
             }
             catch
             {
                 message = Constants.Localizer.Strings.GetString("FatalFileIOError");
-                LT.error = 66;
+                LT.error = TransferState.FatalFileIOError;
                 // On failure progress stops at 89. That is below the 90 reached after a successful
                 // copy, and Error is set to 66.
-                backgroundUSB.ReportProgress(89);
+                backgroundUSB.ReportProgress(TransferState.USBError);
                 return;
             }
 			
@@ -313,7 +315,7 @@ namespace FieldUpgrade
 		    {
                 Thread.Sleep(1000); 
                 if( i % 4 == 0)
-				    backgroundUSB.ReportProgress(90 + (i / 4));
+				    backgroundUSB.ReportProgress(TransferState.FilesOverwritten + (i / 4));
 	
 		    }
         }
@@ -331,11 +333,11 @@ namespace FieldUpgrade
         {
             if (e.Error != null)
             {
-                LT.error = 66;
-                this.progress = 89;
+                LT.error = TransferState.FatalFileIOError;
+                this.progress = TransferState.USBError;
             }
-            else if (LT.error == 0)
-                this.progress = 100;
+            else if (LT.error == TransferState.NoError)
+                this.progress = TransferState.SuccessfulUpgrade;
         }
 
     }

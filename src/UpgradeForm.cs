@@ -6,6 +6,8 @@ using System.Resources;
 using System.Threading;
 using System.Windows.Forms;
 
+using FieldUpgrade.Constants;
+
 namespace FieldUpgrade
 {
     public partial class UpgradeForm : Form
@@ -249,7 +251,7 @@ namespace FieldUpgrade
 
                 // The handlers may close the form, and its Closing handler clears
                 // LantekConnection, so it is checked again here.
-                if (LantekConnection != null && LantekConnection.Progress == 100)
+                if (LantekConnection != null && LantekConnection.Progress == TransferState.SuccessfulUpgrade)
                     this.timer1.Stop();
             }
         }
@@ -280,27 +282,27 @@ namespace FieldUpgrade
             string error = "";
             switch (progress)
             {
-                case 61:
+                case TransferState.UpgradeFilesNotFound:
                     error = FieldUpgrade.Constants.Localizer.Strings.GetString("CantFindUpgradeFile");
                     break;
 
-                case 62:
+                case TransferState.ErrorWritingAppTmpFile:
                     error = FieldUpgrade.Constants.Localizer.Strings.GetString("ErrorWritingAppTmpFile");
                     break;
 
-                case 63:
+                case TransferState.ErrorWritingOSTmpFile:
                     error = FieldUpgrade.Constants.Localizer.Strings.GetString("ErrorWritingOSTmpFile");
                     break;
 
-                case 64:
+                case TransferState.AppDataMismatch:
                     error = FieldUpgrade.Constants.Localizer.Strings.GetString("AppDataMismatch");
                     break;
 
-                case 65:
+                case TransferState.OSDataMismatch:
                     error = FieldUpgrade.Constants.Localizer.Strings.GetString("OSDataMismatch");
                     break;
 
-                case 66:
+                case TransferState.FatalFileIOError:
                     error = FieldUpgrade.Constants.Localizer.Strings.GetString("FatalFileIOError");
                     break;
 
@@ -325,27 +327,27 @@ namespace FieldUpgrade
             {
                 // Step 6 applies to every later step on the USB path. If every value is seen, 13
                 // steps of 6 reach 78 before 100 fills the bar.
-                case 10:
+                case TransferState.StartUSBUpgrade:
                     progressBar1.Step = 6;
                     progressBar1.PerformStep();
                     Thread.Sleep(500);
                     this.panelFileCopy.Visible = true;
                     break;
-                case 20:
+                case TransferState.CopyFirstFile:
                     progressBar1.PerformStep();
                     this.DisplayMessages(FieldUpgrade.Constants.Localizer.Strings.GetString("Copy") + ' ' + "app.img" + ' ' + FieldUpgrade.Constants.Localizer.Strings.GetString("to") + ' ' + LantekConnection.Name + " ... ");
                     break;
-                case 30:
+                case TransferState.FirstFileDone:
                     progressBar1.PerformStep();
                     this.panelFileCopy.Visible = false;
                     break;
-                case 40:
+                case TransferState.CopySecondFile:
                     progressBar1.PerformStep();
                     this.DisplayMessages(FieldUpgrade.Constants.Localizer.Strings.GetString("Copy") + ' '+"sharkos.img" + ' ' + FieldUpgrade.Constants.Localizer.Strings.GetString("to") + ' ' + LantekConnection.Name + " ... ");
                     Thread.Sleep(500);
                     this.panelFileCopy.Visible = true;
                     break;
-                case 60:
+                case TransferState.ValidatingFiles:
                     progressBar1.PerformStep();
                     this.DisplayMessages(FieldUpgrade.Constants.Localizer.Strings.GetString("Done") + FieldUpgrade.Constants.Localizer.Strings.GetString("Validating") + " .");
                     this.labelMessage.Text = FieldUpgrade.Constants.Localizer.Strings.GetString("ValidatingFiles");
@@ -353,13 +355,13 @@ namespace FieldUpgrade
                     this.labelMessage.BringToFront();
                     this.panelFileCopy.Visible = false;
                     break;
-                case 61:
-                case 62:
-                case 63:
-                case 64:
-                case 65:
-                case 66:
-                case 89:
+                case TransferState.UpgradeFilesNotFound:
+                case TransferState.ErrorWritingAppTmpFile:
+                case TransferState.ErrorWritingOSTmpFile:
+                case TransferState.AppDataMismatch:
+                case TransferState.OSDataMismatch:
+                case TransferState.FatalFileIOError:
+                case TransferState.USBError:
                     // The bar is reset and the timer stopped before the dialog opens, and the window
                     // closes after it. Code 89 has no text, so only the reboot text is shown.
                     this.progressBar1.Value = 0;
@@ -371,9 +373,9 @@ namespace FieldUpgrade
                     this.panelFileCopy.Visible = false;
                     this.Close();
                     break;
-                case 70:
-                case 80:
-                case 90:
+                case TransferState.APPDataMatches:
+                case TransferState.OSDataMatches:
+                case TransferState.FilesOverwritten:
                 case 92:
                 case 94:
                 case 96:
@@ -382,7 +384,7 @@ namespace FieldUpgrade
                     this.progressBar1.PerformStep();
                     this.DisplayMessages(".");
                     break;
-                case 100:
+                case TransferState.SuccessfulUpgrade:
                     this.timer1.Stop();
 
                     this.progressBar1.Value = 100;
@@ -423,7 +425,7 @@ namespace FieldUpgrade
             {
                 // Unlike the USB path, duplicates are filtered per case. Cases 5 and default act
                 // on every tick while the value stays the same.
-                case 2:
+                case TransferState.SendFirstFile:
                     if (Progress == progressvalue)
                         return;
                     
@@ -436,7 +438,7 @@ namespace FieldUpgrade
                     this.progressBar1.PerformStep();
                     break;
 
-                case 3:
+                case TransferState.TesterRebooting:
                     if (Progress == progressvalue)
                         return;
                     this.DisplayMessages(FieldUpgrade.Constants.Localizer.Strings.GetString("TesterRebootingMsg"));
@@ -456,7 +458,7 @@ namespace FieldUpgrade
                     this.labelMessage.BringToFront();
                     break;
 
-                case 4:
+                case TransferState.SendSecondFile:
                     if (Progress == progressvalue)
                         return;
                     this.labelMessage.Visible = false;
@@ -469,7 +471,7 @@ namespace FieldUpgrade
                 // Repeats on every tick during the long transfer. Because of the extra increment,
                 // a step happens on counter values 0, 4, 8 and so on, which is every third tick.
                 // At Step 2 the bar stops climbing at 98.
-                case 5:
+                case TransferState.FileTransfering:
                     if (this.progressBar1.Value >= (100 - this.progressBar1.Step))
                         break;
                     if ((this.updateprogress++ % 4) == 0)
@@ -479,7 +481,7 @@ namespace FieldUpgrade
                     }
                     break;
 
-                case 6:
+                case TransferState.SendOneFile:
                     if (Progress == progressvalue)
                         return;
                     Thread.Sleep(500);
@@ -489,8 +491,8 @@ namespace FieldUpgrade
                     this.progressBar1.PerformStep();
                     break;
 
-                case 7:
-                case 100:
+                case TransferState.FileTransferOK:
+                case TransferState.SuccessfulUpgrade:
                     // Ignored until another value has been seen since StartUpgrade reset
                     // progressvalue to 0.
                     if (this.progressvalue == 0)
@@ -502,7 +504,7 @@ namespace FieldUpgrade
                     // paths.
                     this.LantekConnection.Close(true);
 
-                    if (this.LantekConnection.Error != 0)
+                    if (this.LantekConnection.Error != TransferState.NoError)
                     {
                         this.progressBar1.Value = 0;
                         
@@ -527,12 +529,12 @@ namespace FieldUpgrade
                     break;
                 // None of these codes has a text in ConvertErrorToMessage, so the message comes
                 // only from the tester-type text below.
-                case 89:
-                case 90:
-                case 91:
-                case 92:
-                case 93:
-                case 99:
+                case TransferState.SerialPortError:
+                case TransferState.ErrorSending1stFile:
+                case TransferState.DidNotGetTrueResponse:
+                case TransferState.DidNotGetUploadResponse:
+                case TransferState.ErrorSending2ndFile:
+                case TransferState.SerialError:
                     this.timer1.Stop();
                     this.updateprogress = 0;
                     this.progressBar1.Value = 0;
@@ -554,7 +556,7 @@ namespace FieldUpgrade
                     this.Close();
                     break;
 
-                case 0:
+                case TransferState.NoError:
                     break;
 
                 // Any other value advances the bar on every tick while it is below 100 - Step.
