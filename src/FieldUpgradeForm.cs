@@ -522,7 +522,7 @@ namespace FieldUpgrade
         private void FieldUpgradeForm_Load(object sender, EventArgs e)
         {
             // Transfer progress is polled once a second.
-            timer1.Interval = 1000;
+            timer1.Interval = Constant.ProgressTaskInterval;
             timer1.Tick += new EventHandler(ProgressTimerTick);
             Point p = this.Location;
             p.Y = p.Y + (this.Size.Height - 5);
@@ -539,7 +539,7 @@ namespace FieldUpgrade
 
             GC.Collect();
             Application.DoEvents();
-            System.Threading.Thread.Sleep(250);
+            System.Threading.Thread.Sleep(Constant.QtrSecond);
         }
         private void UpgradeButton_Click(object sender, System.EventArgs e)
         {
@@ -1323,7 +1323,7 @@ namespace FieldUpgrade
                                     Localizer.Strings.GetString("Version") + ' ' + Versions.UpgradeVersion + '\n');
 
                     backgroundFileCopy.RunWorkerAsync();
-                    System.Threading.Thread.Sleep(500);
+                    System.Threading.Thread.Sleep(Constant.HalfSecond);
                     panelFileCopy.Visible = true;
                     break;
 
@@ -1350,7 +1350,7 @@ namespace FieldUpgrade
                     }
 
                     backgroundFileCopy.RunWorkerAsync();
-                    System.Threading.Thread.Sleep(500);
+                    System.Threading.Thread.Sleep(Constant.HalfSecond);
                     panelFileCopy.Visible = true;
                     break;
 
@@ -1422,7 +1422,7 @@ namespace FieldUpgrade
                         return;
                     }
                     backgroundFileCopy.RunWorkerAsync();
-                    System.Threading.Thread.Sleep(500);
+                    System.Threading.Thread.Sleep(Constant.HalfSecond);
                     panelFileCopy.Visible = true;
 
                     DisplayMessages(Localizer.Strings.GetString("ZModemFileTransfer") + ' ' + "sharkos.img" + ' ' + Localizer.Strings.GetString("to") + ' ' + Localizer.Strings.GetString("LANTEK") + '\n');
@@ -1458,7 +1458,7 @@ namespace FieldUpgrade
                     }
                     labelMessage.Visible = false;
                     backgroundFileCopy.RunWorkerAsync();
-                    System.Threading.Thread.Sleep(500);
+                    System.Threading.Thread.Sleep(Constant.HalfSecond);
                     panelFileCopy.Visible = true;
 
                     DisplayMessages(Localizer.Strings.GetString("ZModemFileTransfer") + " app.img " + Localizer.Strings.GetString("to") + ' ' + Localizer.Strings.GetString("LANTEK") + "\n");
@@ -1469,7 +1469,7 @@ namespace FieldUpgrade
                     {
                         return;
                     }
-                    System.Threading.Thread.Sleep(500);
+                    System.Threading.Thread.Sleep(Constant.HalfSecond);
                     panelFileCopy.Visible = true;
                     DisplayMessages(Localizer.Strings.GetString("ZModemFileTransfer") + ' ' + Localizer.Strings.GetString("UpgradeToLANTEKII"));
                     break;

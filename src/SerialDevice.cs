@@ -291,8 +291,8 @@ namespace FieldUpgrade
                 }
                 // Each try waits 500 ms and reads with a 500 ms timeout, so all five rates take up
                 // to about 5 s.
-                System.Threading.Thread.Sleep(500);
-                serial.lib.SetTimeout(500);
+                System.Threading.Thread.Sleep(Constant.HalfSecond);
+                serial.lib.SetTimeout(Constant.HalfSecond);
                 try
                 {
                     reply = serial.lib.GetString();
@@ -377,13 +377,13 @@ namespace FieldUpgrade
                             int tries = 0;
                             do
                             {
-                                System.Threading.Thread.Sleep(250);
+                                System.Threading.Thread.Sleep(Constant.QtrSecond);
                                 reply = serial.lib.GetString();
                             } while (!(reply.Contains("successful login")) && ++tries < 20);
                             serial.lib.PutString("info\r");
                             do
                             {
-                                System.Threading.Thread.Sleep(250);
+                                System.Threading.Thread.Sleep(Constant.QtrSecond);
                                 reply = serial.lib.GetString();
                             } while (!(reply.Contains("Information")) && ++tries < 20);
                             // Reads until an empty reply and until the marker text has been seen.
@@ -392,7 +392,7 @@ namespace FieldUpgrade
                             do
                             {
                                 all = all + reply + '\n';
-                                System.Threading.Thread.Sleep(250);
+                                System.Threading.Thread.Sleep(Constant.QtrSecond);
                                 reply = serial.lib.GetString();
                                 if (all.Contains("NearEnd"))
                                     subBuffer = "Tests";
@@ -550,7 +550,7 @@ namespace FieldUpgrade
             {
                 message = message + "LanTEK I\n";
                 serial.PutString("fus3\n");
-                Thread.Sleep(1000);
+                Thread.Sleep(Constant.OneSecond);
                 reply = serial.GetString();
                 if (reply == "True")
                 {
@@ -598,16 +598,16 @@ namespace FieldUpgrade
                 // the file there.
                 serial.SetTimeout(5000);
                 serial.PutString("login IdealLantekII\n");
-                Thread.Sleep(1000);
+                Thread.Sleep(Constant.OneSecond);
                 serial.PutString("shell\n");
-                Thread.Sleep(1000);
+                Thread.Sleep(Constant.OneSecond);
                 serial.PutString("mount  -o remount,rw /mnt/nanda\n");
-                Thread.Sleep(1000);
+                Thread.Sleep(Constant.OneSecond);
                 serial.PutString("cd /mnt/nanda\n");
-                Thread.Sleep(1000);
+                Thread.Sleep(Constant.OneSecond);
                 serial.PutString("lrz -ZbquyB 0x100000\n");
                 backgroundSerial.ReportProgress(TransferState.FileTransfering);
-                Thread.Sleep(1000);
+                Thread.Sleep(Constant.OneSecond);
                 CdrvLibNet.CommStatus status = serial.SendFiles(CdrvLibNet.FileXferProt.Xmodem1k, Connection.Pathnames.UpgradeFile, false);
                 if (status != CdrvLibNet.CommStatus.NoError)
                 {
@@ -641,7 +641,7 @@ namespace FieldUpgrade
             finally
             {
                 Application.DoEvents();
-                Thread.Sleep(250);
+                Thread.Sleep(Constant.QtrSecond);
                 Connection.lib = null;
                 Connection.connected = false;
                 GC.Collect();

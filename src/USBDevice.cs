@@ -212,24 +212,24 @@ namespace FieldUpgrade
             FileInfo upgrade = new FileInfo(filename);
             if (upgrade.Exists)
             {
-                Thread.Sleep(500);
+                Thread.Sleep(Constant.HalfSecond);
                 backgroundUSB.ReportProgress(TransferState.StartUSBUpgrade);
-                Thread.Sleep(1000);
+                Thread.Sleep(Constant.OneSecond);
                 backgroundUSB.ReportProgress(TransferState.CopyFirstFile);
                 // CopyTo without overwrite throws if the file already exists on the drive. This
                 // method has no catch of its own.
                 upgrade.CopyTo(USBDrive + upgrade.Name);
-                Thread.Sleep(1000);
+                Thread.Sleep(Constant.OneSecond);
                 backgroundUSB.ReportProgress(TransferState.FirstFileDone);
                 tofile = new FileInfo(LT.Disk.Drive + "version.txt");
                 tofile.Delete();
                 LT.Disk.Dismount(LT.Disk.Drive); //Dismount the CDROM DRIVE FROM WINDOWS VIEW
                 // Same 39-second wait as in USBUpgrade, reporting 91 to 99.
-                for (int i = 1; i <= 39; i++)
+                for (int i = 1; i <= Constant.WaitForUSBFileTransfer; i++)
                 {
-                    Thread.Sleep(1000);
-                    if (i % 4 == 0)
-                        backgroundUSB.ReportProgress(TransferState.FilesOverwritten + (i / 4));
+                    Thread.Sleep(Constant.OneSecond);
+                    if (i % Constant.ProgressUpdateInterval == 0)
+                        backgroundUSB.ReportProgress(TransferState.FilesOverwritten + (i / Constant.ProgressUpdateInterval));
 
                 }
             }
@@ -255,9 +255,9 @@ namespace FieldUpgrade
 			// Clears the read-only flag on the source images before they are copied.
 			if ( upgrade.IsReadOnly ) upgrade.IsReadOnly = false;
 			if ( shark.IsReadOnly )	shark.IsReadOnly = false;
-            Thread.Sleep(1000);
+            Thread.Sleep(Constant.OneSecond);
             backgroundUSB.ReportProgress(TransferState.StartUSBUpgrade);
-            Thread.Sleep(1000);
+            Thread.Sleep(Constant.OneSecond);
             backgroundUSB.ReportProgress(TransferState.CopyFirstFile);
             try
             {
@@ -273,13 +273,13 @@ namespace FieldUpgrade
                 {
                     sharkdelete.Delete();
                 }
-                Thread.Sleep(1000);
+                Thread.Sleep(Constant.OneSecond);
                 // Both images are copied to .tmp names first. The .img files on the drive are
                 // overwritten only after both temporary copies succeed.
                 upgrade.CopyTo(USBDrive + "\\app.tmp");
-                Thread.Sleep(1000);
+                Thread.Sleep(Constant.OneSecond);
                 backgroundUSB.ReportProgress(TransferState.FirstFileDone);
-                Thread.Sleep(1000);
+                Thread.Sleep(Constant.OneSecond);
                 backgroundUSB.ReportProgress(TransferState.CopySecondFile);
                 shark.CopyTo(USBDrive + "\\sharkos.tmp");
                 backgroundUSB.ReportProgress(TransferState.ValidatingFiles);
@@ -311,11 +311,11 @@ namespace FieldUpgrade
 			LT.Disk.Dismount(LT.Disk.Drive); //Dismount the CDROM DRIVE FROM WINDOWS VIEW
 		    // Waits 39 seconds after the dismount and reports 91 to 99, once every fourth second:
 		    // i=4 gives 91 and i=36 gives 99. Only USBUpgradeCompleted sets 100.
-		    for (int i = 1; i <= 39; i++)
+		    for (int i = 1; i <= Constant.WaitForUSBFileTransfer; i++)
 		    {
-                Thread.Sleep(1000); 
-                if( i % 4 == 0)
-				    backgroundUSB.ReportProgress(TransferState.FilesOverwritten + (i / 4));
+                Thread.Sleep(Constant.OneSecond); 
+                if( i % Constant.ProgressUpdateInterval == 0)
+				    backgroundUSB.ReportProgress(TransferState.FilesOverwritten + (i / Constant.ProgressUpdateInterval));
 	
 		    }
         }

@@ -95,7 +95,7 @@ namespace FieldUpgrade
         private void UpgradeForm_Load(object sender, EventArgs e)
         {
             // Progress is polled once a second rather than pushed by the device.
-            this.timer1.Interval = 1000;
+            this.timer1.Interval = Constant.ProgressTaskInterval;
             this.timer1.Tick += new EventHandler(this.ProgressTimerTick);
         }
 
@@ -114,7 +114,7 @@ namespace FieldUpgrade
 
             GC.Collect();
             Application.DoEvents();
-            Thread.Sleep(250);
+            Thread.Sleep(Constant.QtrSecond);
         }
 
         /// <summary>
@@ -328,9 +328,9 @@ namespace FieldUpgrade
                 // Step 6 applies to every later step on the USB path. If every value is seen, 13
                 // steps of 6 reach 78 before 100 fills the bar.
                 case TransferState.StartUSBUpgrade:
-                    progressBar1.Step = 6;
+                    progressBar1.Step = Constant.USBProgressStep;
                     progressBar1.PerformStep();
-                    Thread.Sleep(500);
+                    Thread.Sleep(Constant.HalfSecond);
                     this.panelFileCopy.Visible = true;
                     break;
                 case TransferState.CopyFirstFile:
@@ -344,7 +344,7 @@ namespace FieldUpgrade
                 case TransferState.CopySecondFile:
                     progressBar1.PerformStep();
                     this.DisplayMessages(FieldUpgrade.Constants.Localizer.Strings.GetString("Copy") + ' '+"sharkos.img" + ' ' + FieldUpgrade.Constants.Localizer.Strings.GetString("to") + ' ' + LantekConnection.Name + " ... ");
-                    Thread.Sleep(500);
+                    Thread.Sleep(Constant.HalfSecond);
                     this.panelFileCopy.Visible = true;
                     break;
                 case TransferState.ValidatingFiles:
@@ -429,11 +429,11 @@ namespace FieldUpgrade
                     if (Progress == progressvalue)
                         return;
                     
-                    Thread.Sleep(500);
+                    Thread.Sleep(Constant.HalfSecond);
                     this.panelFileCopy.Visible = true;
 
                     // Step 2 applies to all later steps until case 6 sets it again.
-                    this.progressBar1.Step = 2;
+                    this.progressBar1.Step = Constant.SerialProgressStep;
                     this.DisplayMessages(FieldUpgrade.Constants.Localizer.Strings.GetString("ZModemFileTransfer") + ' ' + "sharkos.img" + ' ' + FieldUpgrade.Constants.Localizer.Strings.GetString("to") + ' ' + FieldUpgrade.Constants.Localizer.Strings.GetString("LANTEK") + '\n');
                     this.progressBar1.PerformStep();
                     break;
@@ -462,7 +462,7 @@ namespace FieldUpgrade
                     if (Progress == progressvalue)
                         return;
                     this.labelMessage.Visible = false;
-                    Thread.Sleep(500);
+                    Thread.Sleep(Constant.HalfSecond);
                     this.panelFileCopy.Visible = true;
                     this.DisplayMessages(FieldUpgrade.Constants.Localizer.Strings.GetString("ZModemFileTransfer") + " app.img " + FieldUpgrade.Constants.Localizer.Strings.GetString("to") + ' ' + FieldUpgrade.Constants.Localizer.Strings.GetString("LANTEK") + '\n');
                     this.progressBar1.PerformStep();
@@ -474,7 +474,7 @@ namespace FieldUpgrade
                 case TransferState.FileTransfering:
                     if (this.progressBar1.Value >= (100 - this.progressBar1.Step))
                         break;
-                    if ((this.updateprogress++ % 4) == 0)
+                    if ((this.updateprogress++ % Constant.ProgressUpdateInterval) == 0)
                     {
                         this.updateprogress++;
                         this.progressBar1.PerformStep();
@@ -484,9 +484,9 @@ namespace FieldUpgrade
                 case TransferState.SendOneFile:
                     if (Progress == progressvalue)
                         return;
-                    Thread.Sleep(500);
+                    Thread.Sleep(Constant.HalfSecond);
                     this.panelFileCopy.Visible = true;
-                    this.progressBar1.Step = 2;
+                    this.progressBar1.Step = Constant.SerialProgressStep;
                     this.DisplayMessages(FieldUpgrade.Constants.Localizer.Strings.GetString("ZModemFileTransfer") + ' ' + FieldUpgrade.Constants.Localizer.Strings.GetString("UpgradeToLANTEKII"));
                     this.progressBar1.PerformStep();
                     break;

@@ -6,6 +6,7 @@ namespace FieldUpgrade
 {
     using Lantek = Constants.Lantek;
     using HandsetType = Constants.Lantek.HandsetType;
+    using Constant = Constants.Constant;
 
 
     /// <summary>
@@ -59,7 +60,7 @@ namespace FieldUpgrade
                             serial.lib.PutString("feinfo" + '\r');
                         }
                         // The one second wait gives the tester time to reply before polling.
-                        System.Threading.Thread.Sleep(1000);
+                        System.Threading.Thread.Sleep(Constant.OneSecond);
                         // Waits for a non-empty line for up to 20 reads.
                         do
                         {
@@ -81,7 +82,7 @@ namespace FieldUpgrade
 
                         // voltage stays 0 when no battv line arrives, so a missing reply counts as
                         // a low battery.
-                        if (voltage > 3000)
+                        if (voltage > Constant.UpgradeBatteryThreshold)
                         {
                             // Battery Level is okay
                             return true;
@@ -115,14 +116,14 @@ namespace FieldUpgrade
                         do
                         {
                             // Wait for the start of the response
-                            System.Threading.Thread.Sleep(250);
+                            System.Threading.Thread.Sleep(Constant.QtrSecond);
                             resp = serial.lib.GetString();
                         } while (!resp.Contains("Information") && ++retry < 20);
                         // Reading continues through empty reads until FWversion has been seen, within
                         // that limit, and then until a read comes back empty.
                         do
                         {
-                            System.Threading.Thread.Sleep(250);
+                            System.Threading.Thread.Sleep(Constant.QtrSecond);
                             // Continue reading data until we have a empty string
                             // It should looks something good this:
                             // SOFTWARE
