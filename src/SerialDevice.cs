@@ -35,8 +35,8 @@ namespace FieldUpgrade
             public Tester tester;
         }
         /// <summary>
-        /// Identification data filled in by Util.ParseIdentify. Handset value 0 is the first
-        /// HandsetType member, Display, and only that handset gets the reboot and upload phase.
+        /// Identification data filled in by Util.ParseIdentify. Only a Display handset, which is
+        /// also the default, gets the reboot and upload phase.
         /// </summary>
         public struct Tester
         {
@@ -174,13 +174,13 @@ namespace FieldUpgrade
             {
                 if (Connection.tester.AC)
                 {
-                    if (0 == (int)Connection.tester.handset && Connection.tester.tests > 0)
+                    if (Connection.tester.handset == Lantek.HandsetType.Display && Connection.tester.tests > 0)
                     {
                         DialogResult status = MessageBox.Show(Constants.Localizer.Strings.GetString("SerialCancelUpgrade"), Constants.Localizer.Strings.GetString("CancelUpgradeTitle"), MessageBoxButtons.YesNo);
                         if (status == DialogResult.Yes)
                             return false;
                         System.Windows.Forms.DialogResult reply = MessageBox.Show(Constants.Localizer.Strings.GetString("CancelUpgrade"), Constants.Localizer.Strings.GetString("CancelUpgradeTitle"), MessageBoxButtons.YesNo);
-                        if ((DialogResult.Yes == reply))
+                        if (DialogResult.Yes == reply)
                             return false;
                     }
                     // The direction is passed as the worker argument, but TransferTask does not
@@ -572,7 +572,7 @@ namespace FieldUpgrade
                     backgroundSerial.ReportProgress(TransferState.SerialError);
                     return;
                 }
-                if (0 == (int)Connection.tester.handset)
+                if (Connection.tester.handset == Lantek.HandsetType.Display)
                 {
                     backgroundSerial.ReportProgress(TransferState.TesterRebooting);
                     for (int i = 0; i < Constant.SecondsWaitingForReboot; i++)
@@ -722,7 +722,7 @@ namespace FieldUpgrade
             }
             // After the first file, a display handset reboots. The loop waits up to 60 one-second
             // polls for the "upload" prompt and then sends app.img.
-            if (0 == (int)Connection.tester.handset)                // Upload file if we have the display handset attached
+            if (Connection.tester.handset == Lantek.HandsetType.Display)                // Upload file if we have the display handset attached
             {
                 backgroundSerial.ReportProgress(TransferState.TesterRebooting);
                 int attempts = 0;

@@ -447,11 +447,11 @@ namespace FieldUpgrade
                     // designer's 21.75 regular size.
                     if (FieldUpgrade.Constants.Localizer.Strings.BaseName.Equals("fr") || FieldUpgrade.Constants.Localizer.Strings.BaseName.Equals("es") || FieldUpgrade.Constants.Localizer.Strings.BaseName.Equals("pt"))
                     {
-                        this.labelMessage.Font = new Font("Arial", (float)17.75, FontStyle.Bold);
+                        this.labelMessage.Font = new Font("Arial", 17.75f, FontStyle.Bold);
                     }
                     else
                     {
-                        this.labelMessage.Font = new Font("Arial", (float)21.75, FontStyle.Regular);
+                        this.labelMessage.Font = new Font("Arial", 21.75f, FontStyle.Regular);
                     }
                     this.labelMessage.Text = FieldUpgrade.Constants.Localizer.Strings.GetString("LANTEKRebootingPanel");
                     this.labelMessage.Visible = true;
@@ -541,7 +541,7 @@ namespace FieldUpgrade
                     this.panelFileCopy.Visible = false;            
                     this.DisplayMessages(this.LantekConnection.Message);
                     error = this.ConvertErrorToMessage(Progress);
-                    if ((int)LantekConnection.Type == (int)LantekType.LantekII)
+                    if (LantekConnection.Type == LantekType.LantekII)
                     {
                         this.ErrorMessage(error + FieldUpgrade.Constants.Localizer.Strings.GetString("SerialUpgradeErrorII"), FieldUpgrade.Constants.Localizer.Strings.GetString("SerialUpgrade"));
                     }

@@ -1,7 +1,8 @@
 namespace FieldUpgrade.Constants
 {
     /// <summary>
-    /// The order of HandsetType matters because callers compare the handset to 0, which is Display.
+    /// The order of HandsetType matters: Display comes first, so it is the handset a tester has
+    /// until its identity reply says otherwise.
     /// </summary>
     public class Lantek
     {
