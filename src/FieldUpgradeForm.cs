@@ -751,7 +751,6 @@ namespace FieldUpgrade
             // value is not needed here.
             Versions.CheckVersion(Pathnames.UpgradeDirectory);
 
-            int temp = Localizer.Strings.GetString("From").Length;
             string from = Localizer.Strings.GetString("From");
             string to = Localizer.Strings.GetString("To");
             int fromLength = from.Length;
@@ -760,11 +759,10 @@ namespace FieldUpgrade
             // Each prefix is right-padded to at least 8 characters, then the shorter one gets
             // spaces equal to the difference in original lengths. With prefixes of 10 and 12
             // characters, the 10-character one gets 2 spaces and both become 12 long.
-            for (int count = temp; count < 8; count++)
+            for (int count = fromLength; count < 8; count++)
                 from += ' ';
 
-            temp = Localizer.Strings.GetString("To").Length;
-            for (int count = temp; count < 8; count++)
+            for (int count = toLength; count < 8; count++)
                 to += ' ';
 
             if (fromLength > toLength)

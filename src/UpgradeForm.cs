@@ -143,15 +143,13 @@ namespace FieldUpgrade
             // Versions are refreshed from the upgrade directory before the label is built.
             this.Versions.CheckVersion(Pathnames.UpgradeDirectory);
 
-            int l1 = FieldUpgrade.Constants.Localizer.Strings.GetString("From").Length;
             string left1 = FieldUpgrade.Constants.Localizer.Strings.GetString("From");
             string left2 = FieldUpgrade.Constants.Localizer.Strings.GetString("To");
             int l1len = left1.Length;
             int l2len = left2.Length;
-            for (int i = l1; i < 8; i++)
+            for (int i = l1len; i < 8; i++)
                 left1 += ' ';
-            l1 = FieldUpgrade.Constants.Localizer.Strings.GetString("To").Length;
-            for (int i = l1; i < 8; i++)
+            for (int i = l2len; i < 8; i++)
                 left2 += ' ';
             if (l1len > l2len)
             {

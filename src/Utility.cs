@@ -213,7 +213,6 @@ namespace FieldUpgrade
         public Boolean CheckUpgradeFiles(String path)
         {
             // True when both app.img and sharkos.img exist, or when any file name contains "IDL".
-            Boolean res;
             FileInfo file = new FileInfo(path + @"\" + @"app.img");
             FileInfo shark = new FileInfo(path + @"\" + @"sharkos.img");
             if (file.Exists && shark.Exists)
@@ -227,8 +226,7 @@ namespace FieldUpgrade
             {
                 if (f.Name.Contains("IDL"))
                 {
-                    res = true;
-                    return res;
+                    return true;
                 }
             }
 

@@ -214,7 +214,6 @@ namespace FieldUpgrade
                 if (f.Name.Contains("IDL") & (f.LastWriteTime.Ticks > lastDate))
                 {
                     lastDate = f.LastWriteTime.Ticks;
-                    file = f.Name;
                     file = ReadVersionImage(f.DirectoryName + "\\" + f.Name);
                 }
             }
