@@ -35,11 +35,8 @@ namespace FieldUpgrade.Constants {
 
         public const string CheckAll = "CheckAll";
         public const string ClearAll = "ClearAll";
-        /// <summary>
-        /// The field names say Upload, but the values say Upgrade.
-        /// </summary>
-        public const string USBUploadChecklist = "USBUpgradeChecklist";
-        public const string SerialUploadChecklist = "SerialUpgradeChecklist";
+        public const string USBUpgradeChecklist = "USBUpgradeChecklist";
+        public const string SerialUpgradeChecklist = "SerialUpgradeChecklist";
         public const string MainScreenVisible = "MainScreenVisible";
 
         public const string OK = "OK";

@@ -27,9 +27,6 @@ namespace FieldUpgrade.Constants {
     }
 
     public class Defines {
-        /// <summary>
-        /// Despite the name, this holds a line feed ('\n'), not a carriage return.
-        /// </summary>
-        public const char CR = '\n';
+        public const char LF = '\n';
     }
 }

@@ -27,7 +27,7 @@ namespace FieldUpgrade.Gadget
         {
             this.mustCheckAll = mustCheckAll;
             InitializeComponent(serial ? SerialSteps : USBSteps);
-            this.Text = Localizer.Strings.GetString(serial ? GUILabels.SerialUploadChecklist : GUILabels.USBUploadChecklist);
+            this.Text = Localizer.Strings.GetString(serial ? GUILabels.SerialUpgradeChecklist : GUILabels.USBUpgradeChecklist);
         }
 
         private void InitializeComponent(string[] steps)
