@@ -108,19 +108,19 @@ namespace FieldUpgrade
         {
             IntPtr res;
             Char driveletter = char.Parse(drive.Name.Length > 1 ? drive.Name.Remove(1) : drive.Name);
-            int av;
+            int access;
             switch (drive.DriveType)
             {
                 case DriveType.Removable:
-                    av = GENERIC_READ | GENERIC_WRITE;
+                    access = GENERIC_READ | GENERIC_WRITE;
                     break;
                 case DriveType.CDRom:
-                    av = GENERIC_READ;
+                    access = GENERIC_READ;
                     break;
                 default:
                     throw new ArgumentException(String.Format("Cannot eject--'{0}' is not a removable drive.", drive.Name));
             }
-            res = CreateFile(String.Format(@"\\.\{0}:", driveletter), av, FILE_SHARE_READ | FILE_SHARE_WRITE, IntPtr.Zero, OPEN_EXISTING, 0, IntPtr.Zero);
+            res = CreateFile(String.Format(@"\\.\{0}:", driveletter), access, FILE_SHARE_READ | FILE_SHARE_WRITE, IntPtr.Zero, OPEN_EXISTING, 0, IntPtr.Zero);
             // CreateFile reports failure with a handle value of -1.
             if (res.ToInt32() == INVALID_HANDLE_VALUE)
             {
@@ -137,15 +137,15 @@ namespace FieldUpgrade
         public Boolean Dismount(String Drive)
         {
             bool result;
-            int inf;
-            inf = 0;
+            int bytesReturned;
+            bytesReturned = 0;
             // Drive may be a bare letter such as "L". Throws from OpenVolume for non-removable
             // drives or when the volume cannot be opened; false means the dismount request failed,
             // with the error code readable through Marshal.GetLastWin32Error because SetLastError
             // is set.
             DriveInfo drv = new DriveInfo(Drive);
             IntPtr ptr = OpenVolume(drv);
-            result = DeviceIoControl(ptr, FSCTL_DISMOUNT_VOLUME, IntPtr.Zero, 0, IntPtr.Zero, 0, ref inf, IntPtr.Zero);
+            result = DeviceIoControl(ptr, FSCTL_DISMOUNT_VOLUME, IntPtr.Zero, 0, IntPtr.Zero, 0, ref bytesReturned, IntPtr.Zero);
             CloseHandle(ptr);
             return result;
         }

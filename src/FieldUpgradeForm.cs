@@ -695,7 +695,7 @@ namespace FieldUpgrade
         /// </summary>
         private void StartUpgrade()
         {
-            bool f = false;
+            bool started = false;
             Point p = this.Location;
             p.Y = p.Y + (this.Size.Height - 5);
             p.X = p.X + 5;
@@ -713,9 +713,9 @@ namespace FieldUpgrade
             if(upgrade.connected == true)
             { 
                 upgrade.UpdateLocation(p);
-                f = upgrade.StartUpgrade();       // Will determine the proper files to use
+                started = upgrade.StartUpgrade();       // Will determine the proper files to use
 
-                if(f == true) 
+                if(started == true) 
                 {
                     // This form grows by the upgrade window's height while that window is shown
                     // below it, then shrinks back when it closes.
@@ -861,10 +861,10 @@ namespace FieldUpgrade
             string directory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName);
 
             // Check for User specific language
-            string s = directory + '\\';
-            s += currentLanguage + ".resources";
+            string resourceFile = directory + '\\';
+            resourceFile += currentLanguage + ".resources";
 
-            FileInfo fileInfo = new FileInfo(s);
+            FileInfo fileInfo = new FileInfo(resourceFile);
 
             if (fileInfo.Exists)
             {
@@ -902,10 +902,10 @@ namespace FieldUpgrade
 
                 // The English fallback is looked up in the current working directory, not the
                 // executable's directory used above.
-                s = System.IO.Directory.GetCurrentDirectory() + '\\';
-                s += currentLanguage + ".resources";
+                resourceFile = System.IO.Directory.GetCurrentDirectory() + '\\';
+                resourceFile += currentLanguage + ".resources";
 
-                fileInfo = new FileInfo(s);
+                fileInfo = new FileInfo(resourceFile);
 
                 if (fileInfo.Exists)
                 {
@@ -1020,12 +1020,12 @@ namespace FieldUpgrade
         }
         private void saveAsToolStripMenuItem_Click(object sender, System.EventArgs e)
         {
-            string s = string.Empty;
-            string message = string.Empty;
+            string drive = string.Empty;
+            string volumeLabel = string.Empty;
 
             DriveInfo[] drives = DriveInfo.GetDrives();
 
-            // Any exception while reading drive information ends the scan and is ignored. s then
+            // Any exception while reading drive information ends the scan and is ignored. drive then
             // stays empty, and the dialog opens on the shell folder set below.
             try
             {
@@ -1047,8 +1047,8 @@ namespace FieldUpgrade
 
                     if(di.DriveType == DriveType.Removable && di.IsReady == true)
                     {
-                        message = di.VolumeLabel;
-                        s += di.Name;
+                        volumeLabel = di.VolumeLabel;
+                        drive += di.Name;
                         break;
                     }
                 }
@@ -1061,13 +1061,13 @@ namespace FieldUpgrade
             FileInfo lastModifiedImageFile = null;
 
             DirectoryInfo directory = new DirectoryInfo(Pathnames.UpgradeDirectory);
-            FileInfo[] f = directory.GetFiles();
+            FileInfo[] files = directory.GetFiles();
 
             long modified = 0;
 
             // Picks the newest file by LastWriteTime whose name contains ".IDL", compared
             // case-sensitively. When two files have the same time, the one listed first wins.
-            foreach (FileInfo fi in f)
+            foreach (FileInfo fi in files)
             {
                 if (fi.Name.Contains(".IDL"))
                 {
@@ -1089,7 +1089,7 @@ namespace FieldUpgrade
             dlg.DefaultExt = "IDL";
             dlg.Filter = "LanTEK firmware (*.IDL) |*.IDL";
 
-            if(s == string.Empty)
+            if(drive == string.Empty)
             {
                 // A shell namespace identifier rather than a file-system path, used when no ready
                 // removable drive was found.
@@ -1097,7 +1097,7 @@ namespace FieldUpgrade
             }
             else
             {
-                dlg.InitialDirectory = s;
+                dlg.InitialDirectory = drive;
             }
 
             dlg.FileName = lastModifiedImageFile.Name;

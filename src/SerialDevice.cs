@@ -339,7 +339,7 @@ namespace FieldUpgrade
                     getBaudRate(ref serial);
                     if (serial.connected)
                     {
-                        string subBuffer;
+                        string marker;
                         if (type == LantekType.LantekI)
                         {
                             serial.lib.PutString("IDN?\r");
@@ -369,7 +369,7 @@ namespace FieldUpgrade
                         }
                         else
                         {
-                            subBuffer = "FWversion";
+                            marker = "FWversion";
                             serial.lib.PutString("exit\r");                               // Turn Catalyst Annex user off
                             serial.lib.PutString("login IdealLantekII\r");
                             // This loop and the next two share one limit of 20 reads without the
@@ -395,9 +395,9 @@ namespace FieldUpgrade
                                 System.Threading.Thread.Sleep(Constant.QtrSecond);
                                 reply = serial.lib.GetString();
                                 if (all.Contains("NearEnd"))
-                                    subBuffer = "Tests";
-                            } while (reply.Length > 0 || (!all.Contains(subBuffer) && ++tries < 20));
-                            if (all.Contains(subBuffer))
+                                    marker = "Tests";
+                            } while (reply.Length > 0 || (!all.Contains(marker) && ++tries < 20));
+                            if (all.Contains(marker))
                             {
                                 Util.ParseIdentify(ref serial, all);
                                 messages = messages + "LANTEK II " + Constants.Localizer.Strings.GetString("ConnectedTo") + " " + serial.portname + "\n";
@@ -502,7 +502,7 @@ namespace FieldUpgrade
         public void SerialUpgradeVersion3(ref string message)
         {
             CdrvLibNet serial = Connection.lib;
-            FileInfo filename = null;
+            FileInfo upgradeFile = null;
             Connection.error = TransferState.NoError;
             DirectoryInfo folder = new DirectoryInfo(Connection.Pathnames.UpgradeDirectory);
             FileInfo[] files = folder.GetFiles();
@@ -514,11 +514,11 @@ namespace FieldUpgrade
                     if (f.LastWriteTime.Ticks > FileDateTime)
                     {
                         FileDateTime = f.LastWriteTime.Ticks;
-                        filename = f;
+                        upgradeFile = f;
                     }
                 }
             }
-            if (filename != null && filename.Name.Contains(".IDL"))
+            if (upgradeFile != null && upgradeFile.Name.Contains(".IDL"))
             {
                 if (type == LantekType.LantekII)
                 {
@@ -527,19 +527,19 @@ namespace FieldUpgrade
                     FileInfo delete_file = new FileInfo(folder.FullName + "upgrade.tgz");
                     if (delete_file.Exists)
                         delete_file.Delete();                               // Delete old "upgrade.tgz" file, if there is one
-                    filename.CopyTo(folder.FullName + "upgrade.tgz");       // Copy from the actual file name to "upgrade.tgz"
-                    filename = new FileInfo(folder.FullName + "upgrade.tgz");
+                    upgradeFile.CopyTo(folder.FullName + "upgrade.tgz");       // Copy from the actual file name to "upgrade.tgz"
+                    upgradeFile = new FileInfo(folder.FullName + "upgrade.tgz");
                 }
-                Connection.Pathnames.UpgradeFile = filename.DirectoryName + '\\' + filename.Name;
+                Connection.Pathnames.UpgradeFile = upgradeFile.DirectoryName + '\\' + upgradeFile.Name;
             }
 
-            if (filename == null)
+            if (upgradeFile == null)
             {
                 Connection.error = TransferState.SerialError;
                 return;
             }
-            if (filename.IsReadOnly)
-                filename.IsReadOnly = false;
+            if (upgradeFile.IsReadOnly)
+                upgradeFile.IsReadOnly = false;
             serial.FlushReceiveBuffer();
             serial.FlushTransmitBuffer();
             // Raises the worker thread's priority so that the timed sends and reads during the
@@ -555,7 +555,7 @@ namespace FieldUpgrade
                 if (reply == "True")
                 {
                     backgroundSerial.ReportProgress(TransferState.SendFirstFile);
-                    CdrvLibNet.CommStatus status = SerialSendFile(serial, filename.FullName);
+                    CdrvLibNet.CommStatus status = SerialSendFile(serial, upgradeFile.FullName);
 
                     if (status != CdrvLibNet.CommStatus.NoError)
                     {
@@ -613,14 +613,14 @@ namespace FieldUpgrade
                 {
                     Connection.error = TransferState.SerialPortError;
                     backgroundSerial.ReportProgress(TransferState.SerialPortError);
-                    filename.Delete();      // Delete "upgrade.tgz"
+                    upgradeFile.Delete();      // Delete "upgrade.tgz"
                     return;
                 }
                 backgroundSerial.ReportProgress(TransferState.TesterRebooting);
                 Thread.Sleep(2000);
                 backgroundSerial.ReportProgress(TransferState.SuccessfulUpgrade);
             }
-            filename.Delete();      // Delete "upgrade.tgz"
+            upgradeFile.Delete();      // Delete "upgrade.tgz"
         }          
         /// <summary>
         /// Disposes the worker, drops the library instance and marks the tester not connected.
@@ -807,8 +807,8 @@ namespace FieldUpgrade
         {
             CdrvLibNet.CommStatus comm = CdrvLibNet.CommStatus.NoError;
 
-            FileStream osFile = new FileStream(filename, FileMode.Open);
-            BinaryReader fileReader = new BinaryReader(osFile);
+            FileStream sourceFile = new FileStream(filename, FileMode.Open);
+            BinaryReader fileReader = new BinaryReader(sourceFile);
             byte[] buffer = new byte[Constant.TwoFiftySixK];
             bool finished = false;
             int bytesRead;
@@ -848,7 +848,7 @@ namespace FieldUpgrade
                 backgroundSerial.ReportProgress(TransferState.SerialError);
 
             fileReader.Close();
-            osFile.Close();
+            sourceFile.Close();
             FileInfo update = new FileInfo("update.img");
             update.Delete();
             return comm;

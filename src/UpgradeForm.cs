@@ -143,25 +143,25 @@ namespace FieldUpgrade
             // Versions are refreshed from the upgrade directory before the label is built.
             this.Versions.CheckVersion(Pathnames.UpgradeDirectory);
 
-            string left1 = FieldUpgrade.Constants.Localizer.Strings.GetString("From");
-            string left2 = FieldUpgrade.Constants.Localizer.Strings.GetString("To");
-            int l1len = left1.Length;
-            int l2len = left2.Length;
-            for (int i = l1len; i < 8; i++)
-                left1 += ' ';
-            for (int i = l2len; i < 8; i++)
-                left2 += ' ';
-            if (l1len > l2len)
+            string from = FieldUpgrade.Constants.Localizer.Strings.GetString("From");
+            string to = FieldUpgrade.Constants.Localizer.Strings.GetString("To");
+            int fromLength = from.Length;
+            int toLength = to.Length;
+            for (int i = fromLength; i < 8; i++)
+                from += ' ';
+            for (int i = toLength; i < 8; i++)
+                to += ' ';
+            if (fromLength > toLength)
             {
-                for (int i = 0; i < l1len - l2len; i++)
-                    left2 += ' ';
+                for (int i = 0; i < fromLength - toLength; i++)
+                    to += ' ';
             }
             else 
             {
-                for (int i = 0; i < l2len - l1len; i++)
-                    left1 += ' ';
+                for (int i = 0; i < toLength - fromLength; i++)
+                    from += ' ';
             }
-            this.upgradelabel.Text = FieldUpgrade.Constants.Localizer.Strings.GetString("LANTEKUpgrade") + '\n' + left1 + this.Versions.TesterVersion + '\n' + left2 + this.Versions.UpgradeVersion;
+            this.upgradelabel.Text = FieldUpgrade.Constants.Localizer.Strings.GetString("LANTEKUpgrade") + '\n' + from + this.Versions.TesterVersion + '\n' + to + this.Versions.UpgradeVersion;
         }
 
         /// <summary>
@@ -192,10 +192,10 @@ namespace FieldUpgrade
             this.UpgradeLabelUpdate();
             // A non-empty messages after a false result is shown in a dialog before the cancel
             // text.
-            bool rval = LantekConnection.Transfer(TransferDirectionT.Download, ref messages);
+            bool transferStarted = LantekConnection.Transfer(TransferDirectionT.Download, ref messages);
             this.DisplayMessages(this.messages);
 
-            if (rval)
+            if (transferStarted)
             {
                 this.timer1.Start();
                 return true;

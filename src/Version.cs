@@ -197,15 +197,15 @@ namespace FieldUpgrade
         }
 
         /// <summary>
-        /// GetLastestIDL
+        /// The version in the newest IDL file in path.
         /// </summary>
         /// <param name="path"></param>
-        /// <returns>file name of the IDL as a string</returns>
+        /// <returns>the version as a string</returns>
         public String ReadVersion3(String path)
         {
             // Returns the version from the IDL file with the latest write time, or empty when
             // there is none. The strict comparison keeps the first file found when times tie.
-            String file = String.Empty;
+            String version = String.Empty;
             long lastDate = 0;
             DirectoryInfo info = new DirectoryInfo(path);
             FileInfo[] files = info.GetFiles("*.IDL");
@@ -214,10 +214,10 @@ namespace FieldUpgrade
                 if (f.Name.Contains("IDL") & (f.LastWriteTime.Ticks > lastDate))
                 {
                     lastDate = f.LastWriteTime.Ticks;
-                    file = ReadVersionImage(f.DirectoryName + "\\" + f.Name);
+                    version = ReadVersionImage(f.DirectoryName + "\\" + f.Name);
                 }
             }
-            return file;
+            return version;
         }
 
         /// <summary>
